@@ -1,0 +1,455 @@
+namespace PSTConverterWizard
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Windows.Forms;
+    using Microsoft.Win32;
+    using System.Diagnostics;
+    using Chilkat;
+    using MailBee.ImapMail;
+    using Domino;
+    using Aspose.Email.Clients;
+    using Aspose.Email.Clients.Imap;
+    using Aspose.Email;
+    using Aspose.Email.Clients.Exchange;
+    using Aspose.Email.Clients.Exchange.WebService;
+    using System.Resources;
+
+
+    public partial class MainWindow : Form
+    {
+        private void Open365BackupFile()
+        {
+            try
+            {
+                // Length of the source root. It is used below to strip the root from each file
+                // path, so strSourceDirectory must not change during the loop.
+                int strTempLen = strSourceDirectory.Length;
+
+                Chilkat.Imap chilkatImap = null;
+                Aspose.Email.Clients.Imap.ImapClient asposeImapClient = null;
+                MailBee.ImapMail.Imap mailBeeImap = new MailBee.ImapMail.Imap();
+                // Starts as true, and only the Chilkat branch ever sets it false. The Aspose and
+                // MailBee branches go on to the copy loop without a login result.
+                bool isLoggedIn = true;
+
+                if (c2e4a4748abaa93236636fe73411fc507.Checked)
+                {
+                    try
+                    {
+                        chilkatImap = new Chilkat.Imap();
+
+                        // If unlocking fails, the method returns after the message and leaves the
+                        // application running. A failed connection or login later closes it
+                        // instead.
+                        bool isUnlocked = chilkatImap.UnlockComponent(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(22560));
+                        if (isUnlocked == false)
+                        {
+                            MessageBox.Show(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(22615), cab925462fa422a964717fdd211930adb, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            return;
+                        }
+                    }
+                    catch
+                    {
+                        MessageBox.Show(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(22615), cab925462fa422a964717fdd211930adb, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        return;
+                    }
+                    // Ssl and Port must be set before Connect, because Connect uses them.
+                    chilkatImap.Ssl = true;
+                    chilkatImap.Port = c3524f9b9d3b5eca970a4938b4e9ba66e;
+
+                    // A failed connect sets isLoggedIn to false. That failure only shows up inside
+                    // the loop, on the first file, where the warning and shutdown happen.
+                    bool isConnected = chilkatImap.Connect(c3c9ae1c47864fd06a1fb71c624a19ebc);
+
+                    if (isConnected == true)
+                    {
+                        isLoggedIn = chilkatImap.Login(ca8e9cd62a1e18a22f4235d034e934047, cf12f84269e7fd6dae646652e67c75f7f);
+                        if (isLoggedIn == true)
+                        {
+                            /////Delete folder if it exists
+                            try
+                            {
+                                // Deleting the target folder is best effort. A folder that does
+                                // not exist, or a server error, is ignored and the copy continues.
+                                if (c2d479b9e892e091cdcd8153df9bbc33f.Checked)
+                                {
+                                    bool isFolderDeleted = chilkatImap.DeleteMailbox(cfd6038417a62f42b570c4df8acc04b44.Text.ToString());
+                                }
+                            }
+                            catch { }
+                        }
+                    }
+                    else
+                        isLoggedIn = false;
+                }
+                else
+                {
+                    if (c01e81a2a5e23da3495ffabf700c0b0af == 0)
+                    {
+                        asposeImapClient = new Aspose.Email.Clients.Imap.ImapClient(c3c9ae1c47864fd06a1fb71c624a19ebc, c3524f9b9d3b5eca970a4938b4e9ba66e, ca8e9cd62a1e18a22f4235d034e934047, cf12f84269e7fd6dae646652e67c75f7f);
+                        // The timeout is 400000 ms, which is 400 seconds per operation.
+                        asposeImapClient.Timeout = 400000;
+
+
+                        /////Delete folder if it exists
+                        try
+                        {
+                            if (c2d479b9e892e091cdcd8153df9bbc33f.Checked)
+                                asposeImapClient.DeleteFolder(cfd6038417a62f42b570c4df8acc04b44.Text.ToString());
+                        }
+                        catch { }
+                    }
+                    else
+                    {
+                        // This replaces the instance created at the top, so only this connected
+                        // object is used for the copy and the disconnect.
+                        mailBeeImap = new MailBee.ImapMail.Imap();
+
+                        if (mailBeeImap.Connect(c3c9ae1c47864fd06a1fb71c624a19ebc, c3524f9b9d3b5eca970a4938b4e9ba66e))						// Connect
+                        {
+                            if (mailBeeImap.Login(ca8e9cd62a1e18a22f4235d034e934047, cf12f84269e7fd6dae646652e67c75f7f) == true)
+                            {
+
+                                /////Delete folder if it exists
+                                if (c2d479b9e892e091cdcd8153df9bbc33f.Checked)
+                                {
+                                    // The delete result is not checked, and this call is outside a
+                                    // try. A throw here goes to the outer catch and closes the
+                                    // application.
+                                    var use = mailBeeImap.DeleteFolder(cfd6038417a62f42b570c4df8acc04b44.Text.ToString());
+                                }
+
+                                //// debug
+                                try
+                                {
+                                    // Logging is switched on only after connect and login, so the
+                                    // handshake itself is not written to the file.
+                                    if (ca6ce627dd7dc9333ead60d594f40a75c == true)
+                                    {
+                                        mailBeeImap.Log.Enabled = true;
+                                        mailBeeImap.Log.Filename = strInstallationPath + A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25718);
+                                        // 5242880 bytes is 5 MiB, the size limit for the debug
+                                        // log.
+                                        mailBeeImap.Log.MaxSize = 5242880;
+                                    }
+                                }
+                                catch { }
+                            }
+                        }
+                    }
+                }
+
+                for (int counter = 0; counter < srcMboxFiles.Count; counter++)
+                {
+                    try
+                    {
+                        var strExportingUserName = cfd6038417a62f42b570c4df8acc04b44.Text.ToString();
+                        string strParentFolder = string.Empty;
+
+                        // When the target folder was deleted first, the user-name prefix is
+                        // dropped, so the copied folders start at the mailbox root.
+                        if (c2d479b9e892e091cdcd8153df9bbc33f.Checked)
+                        {
+                            strExportingUserName = string.Empty;
+                        }
+
+                        // The cancel flag is checked once per file. A file already being copied
+                        // finishes before the loop stops.
+                        if (c37efa1990a25788a435fc2bfa09e81f1 == true)
+                            break;
+
+                        strParentFolder = string.Empty;
+                        // Cuts off the source directory and the separator after it, leaving the
+                        // path relative to strSourceDirectory. Every file in srcMboxFiles must
+                        // start with that directory plus one character. A shorter path throws, and
+                        // the catch below then closes the whole application, not just this file.
+                        string strTemp = srcMboxFiles[counter].ToString().Substring(strTempLen + 1);
+
+                        // Only paths longer than 4 characters are tested, so Substring never gets
+                        // a negative start. Replace removes every occurrence of the matched text
+                        // in strTemp, not only the final four characters.
+                        if (strTemp.Length > 4)
+                        {
+                            string strExt = strTemp.Substring(strTemp.Length - 4, 4);
+                            if (strExt == A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(5163))
+                                strTemp = strTemp.Replace(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(5163), "");
+                        }
+
+                        // Falls back to the file's own path when strSourceDirectory has no
+                        // backslash. If neither has one, the hierarchy is not built and
+                        // strParentFolder stays empty.
+                        int indexOfSeparator = strSourceDirectory.ToString().LastIndexOf('\\');
+                        if (indexOfSeparator == -1)
+                            indexOfSeparator = srcMboxFiles[counter].ToString().LastIndexOf('\\');
+
+                        if (indexOfSeparator != -1)
+                        {
+                            int index = srcMboxFiles[counter].ToString().LastIndexOf('\\');
+                            if (index != -1)
+                            {
+                                var strSourceSubFolder = srcMboxFiles[counter].ToString().Substring(index + 1);
+                                var strToBeAppended = strSourceSubFolder;
+
+                                /////support for 40 charaters in labels
+                                if (strToBeAppended.Length > 40)
+                                {
+                                    // Keeps only the last 40 characters and puts a fixed prefix in
+                                    // front. A 52-character name loses its first 12 characters, so
+                                    // the result is the prefix plus 40 characters.
+                                    strToBeAppended = strToBeAppended.Remove(0, strToBeAppended.Length - 40);
+                                    strToBeAppended = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(5610) + strToBeAppended;
+                                }
+                                c87db1c837d215900c6775426e17c6ca1 = strToBeAppended;
+                            }
+                            strTemp = strTemp.Replace(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25735), A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(5076));
+
+                            // Turns the relative backslash path into the IMAP hierarchy one level
+                            // at a time. For example, "Inbox\Work\2020" becomes "Inbox" + sep +
+                            // "Work" + sep + "2020", where sep is the string used on this line and
+                            // the next.
+                            while (true)
+                            {
+                                var index2 = strTemp.IndexOf('\\');
+                                if (index2 != -1)
+                                {
+                                    string subString = strTemp.Substring(0, index2);
+                                    strParentFolder = strParentFolder + subString + A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(21765);
+                                    strTemp = strTemp.Remove(0, index2 + 1);
+                                }
+                                else
+                                {
+                                    strParentFolder += strTemp;
+                                    break;
+                                }
+                            }
+                        }
+                        // strParentFolder must not be empty here. Substring(Length - 1) on an
+                        // empty string throws, and the per-file catch then ends the run. The check
+                        // strips one trailing separator so the folder name does not end in an
+                        // empty level.
+                        if (strParentFolder.Substring(strParentFolder.Length - 1) == A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(21765))
+                        {
+                            strParentFolder = strParentFolder.Remove(strParentFolder.Length - 1);
+                        }
+
+                        string strExportingFolderName = string.Empty;
+                        // Type 29 leaves strExportingFolderName empty, so the folders go in under
+                        // the root with no prefix.
+                        if ((c2b8aaa5ef066e9e115bf30662e219df2 != 29))
+                        {
+                            // The flag picks which separator joins the prefix and the parent
+                            // folder path.
+                            if (cb4bd067211313f8213ec9bf4be95dae9 == true)
+                            {
+                                strExportingFolderName = strExportingUserName
+                                    + A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(24770) + strParentFolder;
+                            }
+                            else
+                                strExportingFolderName = strExportingUserName
+                                    + A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(21765) + strParentFolder;
+                        }
+
+                        if (c2e4a4748abaa93236636fe73411fc507.Checked)
+                        {
+                            if (isLoggedIn == true)
+                            {
+                                // The client and the current file are stored in fields before the
+                                // copy. ReadFolderStructure is handed the same Chilkat client as
+                                // an argument.
+                                c9a8d2874d0aa8162f6e7c8e9e1ffce73 = chilkatImap;
+                                c66f4f23e447a7688a01f1989bdf4d9bd = srcMboxFiles[counter].ToString();
+                                /////read folders recursively and transfer mails to IMAP
+                                int intImportingType = 21;		//  To IMAP account
+                                ReadFolderStructure(intImportingType, null, strExportingFolderName, srcMboxFiles[counter].ToString()
+                                    , string.Empty, cb7e520ae5ab04f161a0c1c0421c397d9, null, chilkatImap, null);
+                            }
+                            else
+                            {
+                                MessageBoxButtons buttons = MessageBoxButtons.OK;
+                                // The warning and the page opened depend on the account type.
+                                // Every branch, including types that match none of these, ends in
+                                // shutdown.
+                                if ((c2b8aaa5ef066e9e115bf30662e219df2 == 13) || (c2b8aaa5ef066e9e115bf30662e219df2 == 28))
+                                {
+                                    string url = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(23180);
+                                    MessageBox.Show(url, cab925462fa422a964717fdd211930adb, buttons, MessageBoxIcon.Warning);
+                                    Process.Start(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(23646));
+                                }
+                                else if (c2b8aaa5ef066e9e115bf30662e219df2 == 15)
+                                {
+                                    System.Windows.Forms.MessageBox.Show(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(23745), cab925462fa422a964717fdd211930adb, buttons, MessageBoxIcon.Warning);
+                                    Process.Start(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(24251));
+                                }
+
+                                else if ((c2b8aaa5ef066e9e115bf30662e219df2 == 29) || (c2b8aaa5ef066e9e115bf30662e219df2 == 30) || (c2b8aaa5ef066e9e115bf30662e219df2 == 27))
+                                {
+                                    DialogResult result;
+                                    result = MessageBox.Show(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(24372), cab925462fa422a964717fdd211930adb, buttons, MessageBoxIcon.Warning);
+                                }
+                                ////////////Kill the current application
+
+                                KillEntireApplication();
+
+                                // Lets exit the application
+                                return;
+                            }
+                        }
+                        else
+                        {
+                            c66f4f23e447a7688a01f1989bdf4d9bd = srcMboxFiles[counter].ToString();
+                            /////read folders recursively and transfer mails to IMAP
+                            int intImportingType = 21;			//// To IMAP account
+
+                            // The Aspose and MailBee clients are both passed in. Only one of them
+                            // is connected, depending on the flag tested above.
+                            ReadFolderStructure(intImportingType, null,
+                                strExportingFolderName,
+                                srcMboxFiles[counter].ToString(),
+                                string.Empty, cb7e520ae5ab04f161a0c1c0421c397d9, asposeImapClient,
+                                null, mailBeeImap);
+                        }
+
+                    }
+                    catch (Exception exep)
+                    {
+                        // Any exception on a single file aborts all the remaining files and closes
+                        // the application.
+                        DialogResult msgResult = System.Windows.Forms.MessageBox.Show(exep.Message);
+                        KillEntireApplication(); return;
+                    }
+                }
+
+                ////////////Close IMAP client
+                if (c2e4a4748abaa93236636fe73411fc507.Checked)
+                {
+                    try
+                    {
+                        // Disconnect errors are ignored, so the result is still reported even if
+                        // the session is already closed.
+                        bool exTemp = chilkatImap.Disconnect();
+                    }
+                    catch { }
+                }
+                else
+                {
+                    try
+                    {
+                        // Uses the same flag as the setup step, so the client that was actually
+                        // opened is the one released.
+                        if (c01e81a2a5e23da3495ffabf700c0b0af == 0)
+                            asposeImapClient.Dispose();
+                        else
+                        {
+                            bool d = mailBeeImap.Disconnect();
+                        }
+                    }
+                    catch { }
+                }
+
+                var strDestEmailID = cfd6038417a62f42b570c4df8acc04b44.Text.Trim();
+                string strResult;
+                if (c2d479b9e892e091cdcd8153df9bbc33f.Checked)
+                {
+                    // With delete-first on, the address is blanked, so the result text ends
+                    // without it.
+                    strDestEmailID = "";
+
+                    if (c37efa1990a25788a435fc2bfa09e81f1 == true)
+                        strResult = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25079);
+                    else
+                        strResult = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25118);
+
+                    // The wording depends on the account type. A type not listed here gets only
+                    // the base completed or cancelled text.
+                    if (c2b8aaa5ef066e9e115bf30662e219df2 == 13)
+                        strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25746) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 28)
+                        strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25910) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 15)
+                        strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(26078) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 29)
+                        strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(26242) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 30)
+                        strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(26414) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 27)
+                        strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(26598) + strDestEmailID;
+                }
+                else
+                {
+                    if (c37efa1990a25788a435fc2bfa09e81f1 == true)
+                        strResult = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25079);
+                    else
+                        strResult = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25118);
+
+                    if (c2b8aaa5ef066e9e115bf30662e219df2 == 13)
+                        strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(26750) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 28)
+                        strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(26882) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 15)
+                        strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27018) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 29)
+                        strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27150) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 30)
+                        strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27290) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 27)
+                        strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27442) + strDestEmailID;
+                }
+
+                try
+                {
+                    string strLogText = string.Empty;
+                    // strLogText stays empty for unlisted types, so an empty log entry is written.
+                    if (c2b8aaa5ef066e9e115bf30662e219df2 == 13)
+                        strLogText = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27561) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 28)
+                        strLogText = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27592) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 15)
+                        strLogText = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27627) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 29)
+                        strLogText = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27658) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 30)
+                        strLogText = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27697) + strDestEmailID;
+                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 27)
+                        strLogText = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27748) + strDestEmailID;
+
+                    // Logging failures are swallowed so they cannot stop the result from being
+                    // shown.
+                    WriteLogEntry(strLogText);
+
+                    if (c37efa1990a25788a435fc2bfa09e81f1 == true)
+                        WriteLogEntry(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25293));
+                    else
+                        WriteLogEntry(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25348));
+                }
+                catch { }
+
+                // Called before the result boxes. The boxes and the report below still run
+                // afterwards in this method.
+                KillEntireApplication();
+                MainWindow.TopMostMessageBox.Show(strResult, cab925462fa422a964717fdd211930adb);
+
+                // The extra notice is shown only when this flag was set during the copy.
+                if (c37616df06cc2a7225daca74f911c6e28 == true)
+                {
+                    strResult = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25433);
+                    MainWindow.TopMostMessageBox.Show(strResult, cab925462fa422a964717fdd211930adb);
+                }
+
+                // The report is opened only if the file exists, so a run that wrote no report just
+                // skips this step.
+                var strMigrationReport = strInstallationPath + A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(3392);
+                if (System.IO.File.Exists(strMigrationReport))
+                    Process.Start(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25693), strMigrationReport);
+            }
+            catch (Exception exep)
+            {
+                // Any failure outside the per-file loop, such as in setup, delete or reporting,
+                // ends here and closes the application.
+                DialogResult msgResult = System.Windows.Forms.MessageBox.Show(exep.Message);
+                KillEntireApplication();
+            }
+        }
+    }
+}
