@@ -34,7 +34,7 @@ namespace PSTConverterWizard
                 // MailBee branches go on to the copy loop without a login result.
                 bool isLoggedIn = true;
 
-                if (c2e4a4748abaa93236636fe73411fc507.Checked)
+                if (chk_Office365.Checked)
                 {
                     try
                     {
@@ -46,26 +46,26 @@ namespace PSTConverterWizard
                         bool isUnlocked = chilkatImap.UnlockComponent(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(22560));
                         if (isUnlocked == false)
                         {
-                            MessageBox.Show(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(22615), cab925462fa422a964717fdd211930adb, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            MessageBox.Show(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(22615), strSoftwareTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
                             return;
                         }
                     }
                     catch
                     {
-                        MessageBox.Show(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(22615), cab925462fa422a964717fdd211930adb, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        MessageBox.Show(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(22615), strSoftwareTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return;
                     }
                     // Ssl and Port must be set before Connect, because Connect uses them.
                     chilkatImap.Ssl = true;
-                    chilkatImap.Port = c3524f9b9d3b5eca970a4938b4e9ba66e;
+                    chilkatImap.Port = intPort_Target;
 
                     // A failed connect sets isLoggedIn to false. That failure only shows up inside
                     // the loop, on the first file, where the warning and shutdown happen.
-                    bool isConnected = chilkatImap.Connect(c3c9ae1c47864fd06a1fb71c624a19ebc);
+                    bool isConnected = chilkatImap.Connect(strLastMigratedUser);
 
                     if (isConnected == true)
                     {
-                        isLoggedIn = chilkatImap.Login(ca8e9cd62a1e18a22f4235d034e934047, cf12f84269e7fd6dae646652e67c75f7f);
+                        isLoggedIn = chilkatImap.Login(strUserId_Target, strPassword_Target);
                         if (isLoggedIn == true)
                         {
                             /////Delete folder if it exists
@@ -75,7 +75,7 @@ namespace PSTConverterWizard
                                 // not exist, or a server error, is ignored and the copy continues.
                                 if (c2d479b9e892e091cdcd8153df9bbc33f.Checked)
                                 {
-                                    bool isFolderDeleted = chilkatImap.DeleteMailbox(cfd6038417a62f42b570c4df8acc04b44.Text.ToString());
+                                    bool isFolderDeleted = chilkatImap.DeleteMailbox(txtAccessToken.Text.ToString());
                                 }
                             }
                             catch { }
@@ -86,9 +86,9 @@ namespace PSTConverterWizard
                 }
                 else
                 {
-                    if (c01e81a2a5e23da3495ffabf700c0b0af == 0)
+                    if (intImapLibrary == 0)
                     {
-                        asposeImapClient = new Aspose.Email.Clients.Imap.ImapClient(c3c9ae1c47864fd06a1fb71c624a19ebc, c3524f9b9d3b5eca970a4938b4e9ba66e, ca8e9cd62a1e18a22f4235d034e934047, cf12f84269e7fd6dae646652e67c75f7f);
+                        asposeImapClient = new Aspose.Email.Clients.Imap.ImapClient(strLastMigratedUser, intPort_Target, strUserId_Target, strPassword_Target);
                         // The timeout is 400000 ms, which is 400 seconds per operation.
                         asposeImapClient.Timeout = 400000;
 
@@ -97,7 +97,7 @@ namespace PSTConverterWizard
                         try
                         {
                             if (c2d479b9e892e091cdcd8153df9bbc33f.Checked)
-                                asposeImapClient.DeleteFolder(cfd6038417a62f42b570c4df8acc04b44.Text.ToString());
+                                asposeImapClient.DeleteFolder(txtAccessToken.Text.ToString());
                         }
                         catch { }
                     }
@@ -107,9 +107,9 @@ namespace PSTConverterWizard
                         // object is used for the copy and the disconnect.
                         mailBeeImap = new MailBee.ImapMail.Imap();
 
-                        if (mailBeeImap.Connect(c3c9ae1c47864fd06a1fb71c624a19ebc, c3524f9b9d3b5eca970a4938b4e9ba66e))						// Connect
+                        if (mailBeeImap.Connect(strLastMigratedUser, intPort_Target))						// Connect
                         {
-                            if (mailBeeImap.Login(ca8e9cd62a1e18a22f4235d034e934047, cf12f84269e7fd6dae646652e67c75f7f) == true)
+                            if (mailBeeImap.Login(strUserId_Target, strPassword_Target) == true)
                             {
 
                                 /////Delete folder if it exists
@@ -118,7 +118,7 @@ namespace PSTConverterWizard
                                     // The delete result is not checked, and this call is outside a
                                     // try. A throw here goes to the outer catch and closes the
                                     // application.
-                                    var use = mailBeeImap.DeleteFolder(cfd6038417a62f42b570c4df8acc04b44.Text.ToString());
+                                    var use = mailBeeImap.DeleteFolder(txtAccessToken.Text.ToString());
                                 }
 
                                 //// debug
@@ -126,7 +126,7 @@ namespace PSTConverterWizard
                                 {
                                     // Logging is switched on only after connect and login, so the
                                     // handshake itself is not written to the file.
-                                    if (ca6ce627dd7dc9333ead60d594f40a75c == true)
+                                    if (blEnableLog == true)
                                     {
                                         mailBeeImap.Log.Enabled = true;
                                         mailBeeImap.Log.Filename = strInstallationPath + A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25718);
@@ -145,7 +145,7 @@ namespace PSTConverterWizard
                 {
                     try
                     {
-                        var strExportingUserName = cfd6038417a62f42b570c4df8acc04b44.Text.ToString();
+                        var strExportingUserName = txtAccessToken.Text.ToString();
                         string strParentFolder = string.Empty;
 
                         // When the target folder was deleted first, the user-name prefix is
@@ -201,7 +201,7 @@ namespace PSTConverterWizard
                                     strToBeAppended = strToBeAppended.Remove(0, strToBeAppended.Length - 40);
                                     strToBeAppended = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(5610) + strToBeAppended;
                                 }
-                                c87db1c837d215900c6775426e17c6ca1 = strToBeAppended;
+                                strCurrentFolderName = strToBeAppended;
                             }
                             strTemp = strTemp.Replace(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25735), A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(5076));
 
@@ -237,7 +237,7 @@ namespace PSTConverterWizard
                         string strExportingFolderName = string.Empty;
                         // Type 29 leaves strExportingFolderName empty, so the folders go in under
                         // the root with no prefix.
-                        if ((c2b8aaa5ef066e9e115bf30662e219df2 != 29))
+                        if ((uploadProtocol != 29))
                         {
                             // The flag picks which separator joins the prefix and the parent
                             // folder path.
@@ -251,7 +251,7 @@ namespace PSTConverterWizard
                                     + A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(21765) + strParentFolder;
                         }
 
-                        if (c2e4a4748abaa93236636fe73411fc507.Checked)
+                        if (chk_Office365.Checked)
                         {
                             if (isLoggedIn == true)
                             {
@@ -271,22 +271,22 @@ namespace PSTConverterWizard
                                 // The warning and the page opened depend on the account type.
                                 // Every branch, including types that match none of these, ends in
                                 // shutdown.
-                                if ((c2b8aaa5ef066e9e115bf30662e219df2 == 13) || (c2b8aaa5ef066e9e115bf30662e219df2 == 28))
+                                if ((uploadProtocol == 13) || (uploadProtocol == 28))
                                 {
                                     string url = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(23180);
-                                    MessageBox.Show(url, cab925462fa422a964717fdd211930adb, buttons, MessageBoxIcon.Warning);
+                                    MessageBox.Show(url, strSoftwareTitle, buttons, MessageBoxIcon.Warning);
                                     Process.Start(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(23646));
                                 }
-                                else if (c2b8aaa5ef066e9e115bf30662e219df2 == 15)
+                                else if (uploadProtocol == 15)
                                 {
-                                    System.Windows.Forms.MessageBox.Show(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(23745), cab925462fa422a964717fdd211930adb, buttons, MessageBoxIcon.Warning);
+                                    System.Windows.Forms.MessageBox.Show(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(23745), strSoftwareTitle, buttons, MessageBoxIcon.Warning);
                                     Process.Start(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(24251));
                                 }
 
-                                else if ((c2b8aaa5ef066e9e115bf30662e219df2 == 29) || (c2b8aaa5ef066e9e115bf30662e219df2 == 30) || (c2b8aaa5ef066e9e115bf30662e219df2 == 27))
+                                else if ((uploadProtocol == 29) || (uploadProtocol == 30) || (uploadProtocol == 27))
                                 {
                                     DialogResult result;
-                                    result = MessageBox.Show(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(24372), cab925462fa422a964717fdd211930adb, buttons, MessageBoxIcon.Warning);
+                                    result = MessageBox.Show(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(24372), strSoftwareTitle, buttons, MessageBoxIcon.Warning);
                                 }
                                 ////////////Kill the current application
 
@@ -322,7 +322,7 @@ namespace PSTConverterWizard
                 }
 
                 ////////////Close IMAP client
-                if (c2e4a4748abaa93236636fe73411fc507.Checked)
+                if (chk_Office365.Checked)
                 {
                     try
                     {
@@ -338,7 +338,7 @@ namespace PSTConverterWizard
                     {
                         // Uses the same flag as the setup step, so the client that was actually
                         // opened is the one released.
-                        if (c01e81a2a5e23da3495ffabf700c0b0af == 0)
+                        if (intImapLibrary == 0)
                             asposeImapClient.Dispose();
                         else
                         {
@@ -348,7 +348,7 @@ namespace PSTConverterWizard
                     catch { }
                 }
 
-                var strDestEmailID = cfd6038417a62f42b570c4df8acc04b44.Text.Trim();
+                var strDestEmailID = txtAccessToken.Text.Trim();
                 string strResult;
                 if (c2d479b9e892e091cdcd8153df9bbc33f.Checked)
                 {
@@ -363,17 +363,17 @@ namespace PSTConverterWizard
 
                     // The wording depends on the account type. A type not listed here gets only
                     // the base completed or cancelled text.
-                    if (c2b8aaa5ef066e9e115bf30662e219df2 == 13)
+                    if (uploadProtocol == 13)
                         strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25746) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 28)
+                    else if (uploadProtocol == 28)
                         strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25910) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 15)
+                    else if (uploadProtocol == 15)
                         strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(26078) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 29)
+                    else if (uploadProtocol == 29)
                         strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(26242) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 30)
+                    else if (uploadProtocol == 30)
                         strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(26414) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 27)
+                    else if (uploadProtocol == 27)
                         strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(26598) + strDestEmailID;
                 }
                 else
@@ -383,17 +383,17 @@ namespace PSTConverterWizard
                     else
                         strResult = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25118);
 
-                    if (c2b8aaa5ef066e9e115bf30662e219df2 == 13)
+                    if (uploadProtocol == 13)
                         strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(26750) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 28)
+                    else if (uploadProtocol == 28)
                         strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(26882) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 15)
+                    else if (uploadProtocol == 15)
                         strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27018) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 29)
+                    else if (uploadProtocol == 29)
                         strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27150) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 30)
+                    else if (uploadProtocol == 30)
                         strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27290) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 27)
+                    else if (uploadProtocol == 27)
                         strResult += A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27442) + strDestEmailID;
                 }
 
@@ -401,17 +401,17 @@ namespace PSTConverterWizard
                 {
                     string strLogText = string.Empty;
                     // strLogText stays empty for unlisted types, so an empty log entry is written.
-                    if (c2b8aaa5ef066e9e115bf30662e219df2 == 13)
+                    if (uploadProtocol == 13)
                         strLogText = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27561) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 28)
+                    else if (uploadProtocol == 28)
                         strLogText = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27592) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 15)
+                    else if (uploadProtocol == 15)
                         strLogText = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27627) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 29)
+                    else if (uploadProtocol == 29)
                         strLogText = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27658) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 30)
+                    else if (uploadProtocol == 30)
                         strLogText = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27697) + strDestEmailID;
-                    else if (c2b8aaa5ef066e9e115bf30662e219df2 == 27)
+                    else if (uploadProtocol == 27)
                         strLogText = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(27748) + strDestEmailID;
 
                     // Logging failures are swallowed so they cannot stop the result from being
@@ -428,13 +428,13 @@ namespace PSTConverterWizard
                 // Called before the result boxes. The boxes and the report below still run
                 // afterwards in this method.
                 KillEntireApplication();
-                MainWindow.TopMostMessageBox.Show(strResult, cab925462fa422a964717fdd211930adb);
+                MainWindow.TopMostMessageBox.Show(strResult, strSoftwareTitle);
 
                 // The extra notice is shown only when this flag was set during the copy.
                 if (c37616df06cc2a7225daca74f911c6e28 == true)
                 {
                     strResult = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25433);
-                    MainWindow.TopMostMessageBox.Show(strResult, cab925462fa422a964717fdd211930adb);
+                    MainWindow.TopMostMessageBox.Show(strResult, strSoftwareTitle);
                 }
 
                 // The report is opened only if the file exists, so a run that wrote no report just

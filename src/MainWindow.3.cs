@@ -2147,7 +2147,7 @@ namespace PSTConverterWizard
                                                     PdfGState gsTemp = new PdfGState();
                                                     gsTemp.FillOpacity = 0.4f;
                                                     content.SetGState(gsTemp);
-                                                    content.SetColorFill(iTextSharp.text.BaseColor.BLUE);
+                                                    content.SetColorFill(iTextSharp.text.BaseColor.Blue);
                                                     content.BeginText();
                                                     content.ShowTextAligned(Element.ALIGN_CENTER, "Solrara-MacMailMigrator", tempRectangle.Width / 2, tempRectangle.Height / 2, 45f);
                                                     content.EndText();

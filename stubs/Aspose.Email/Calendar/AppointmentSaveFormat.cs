@@ -1,0 +1,8 @@
+// Stand-in for Aspose.Email's AppointmentSaveFormat: the format MapiCalendar.Save writes.
+namespace Aspose.Email.Calendar
+{
+    public enum AppointmentSaveFormat
+    {
+        Ics,
+    }
+}
