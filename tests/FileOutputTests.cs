@@ -128,7 +128,7 @@ namespace PSTConverterWizard.Tests
         public void EmlWithTheMessageDateAsFileTime()
         {
             string file = Path.Combine(Run("EML with the message date"), "Inbox", "Plain note.eml");
-            Assert.Equal(Samples.Read(file).Date.DateTime, File.GetLastWriteTime(file));
+            Assert.Equal(Samples.Read(file).Date.UtcDateTime, File.GetLastWriteTimeUtc(file));
         }
 
         [Fact]
