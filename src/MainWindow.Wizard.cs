@@ -548,7 +548,6 @@ namespace PSTConverterWizard
             strPstFilename = strPstBaseFilename + "_" + intPstFileNumber.ToString() + ".pst";
             pstStorage = Aspose.Email.Storage.Pst.PersonalStorage.Create(strPstFilename, Aspose.Email.Storage.Pst.FileFormatVersion.Unicode);
             folderInfo = pstStorage.RootFolder.AddSubFolder(strCurrentFolder);
-            folderInfo_Target = folderInfo;
             func_Report_NameCheck("New PST file - " + strPstFilename + " - " + strTreePath);
         }
 

@@ -261,20 +261,15 @@ namespace Domino
             }
 
             Files.Add(new KeyValuePair<string, byte[]>(fileName, content));
-            return new NotesEmbeddedObject(fileName, source);
+            return new NotesEmbeddedObject();
         }
     }
 
+    // What EmbedObject hands back; the file itself is kept in its NotesRichTextItem.
     public class NotesEmbeddedObject
     {
-        internal NotesEmbeddedObject(string name, string source)
+        internal NotesEmbeddedObject()
         {
-            Name = name;
-            Source = source;
         }
-
-        internal string Name { get; }
-
-        internal string Source { get; }
     }
 }
