@@ -295,6 +295,8 @@ namespace PSTConverterWizard
             try
             {
                 string strSourceName = strSourceDirectory.Substring(strSourceDirectory.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+                if ((iSavingType == 0) || (iSavingType == 4))
+                    Directory.CreateDirectory(strDestinationPath);
                 if (iSavingType == 0)
                 {
                     intPstFileNumber = 1;

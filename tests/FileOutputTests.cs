@@ -18,7 +18,7 @@ namespace PSTConverterWizard.Tests
 
         private static string Run(string target, string source = null, Func<TreeNode, bool> check = null, Action<MainWindow> options = null)
         {
-            string destination = Samples.NewFolder();
+            string destination = Path.Combine(Samples.NewFolder(), "Converted");
             using (Wizard wizard = new Wizard())
             {
                 wizard.Choose(source ?? Samples.MboxSource(), target, destination, check, options);

@@ -29,7 +29,7 @@ namespace PSTConverterWizard.Tests
         [Fact]
         public void PstHoldsEveryMessageInTheMailboxFolder()
         {
-            string destination = Samples.NewFolder();
+            string destination = Path.Combine(Samples.NewFolder(), "Converted");
             Run("PST", destination);
             string pst = Directory.GetFiles(destination, "*.pst").Single();
             using (PersonalStorage storage = PersonalStorage.FromFile(pst))
