@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using MailKit;
 using MailKit.Net.Imap;
@@ -92,7 +93,7 @@ namespace PSTConverterWizard.Tests
                 using (Wizard wizard = Upload(TwoMailboxes(), window => Set(window, "txtAccessToken", "Migrated")))
                 {
                     Assert.Equal("2511826750Migrated", wizard.Boxes.Single());
-                    Assert.True(wizard.Window.IsDisposed || !wizard.Window.Visible);
+                    Assert.True(SpinWait.SpinUntil(() => wizard.Window.IsDisposed || !wizard.Window.Visible, TimeSpan.FromSeconds(30)), "the window stayed open");
                 }
             });
             Assert.Equal(new[] { "Report attached", "Newsletter with logo", "Plain note" }, Subjects("Migrated21765Inbox"));

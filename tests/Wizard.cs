@@ -49,12 +49,16 @@ namespace PSTConverterWizard.Tests
 
         public T OnUi<T>(Func<T> function)
         {
-            return (T)Window.Invoke(function);
+            if (!Window.InvokeRequired)
+                return function();
+            IAsyncResult call = Window.BeginInvoke(function);
+            Assert.True(call.AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(1)), "the window did not answer");
+            return (T)Window.EndInvoke(call);
         }
 
         public void OnUi(Action action)
         {
-            Window.Invoke(action);
+            OnUi<object>(() => { action(); return null; });
         }
 
         public void Click(string buttonName)
@@ -89,9 +93,11 @@ namespace PSTConverterWizard.Tests
         /// </summary>
         public void Convert(Func<string, string> answer = null)
         {
-            OnUi(() => Control<Button>("btnConvert").PerformClick());
-            Thread job = Field<Thread>("oDisplayFolders");
-            WaitAnswering(() => job == null || !job.IsAlive, answer ?? (text => "OK"), TimeSpan.FromMinutes(3));
+            // The job is taken in the click's own call; one that has already let go of it is only
+            // left with its result box.
+            int boxesBefore = Boxes.Count;
+            Thread job = OnUi(() => { Control<Button>("btnConvert").PerformClick(); return Field<Thread>("oDisplayFolders"); });
+            WaitAnswering(() => job == null ? Boxes.Count > boxesBefore : !job.IsAlive, answer ?? (text => "OK"), TimeSpan.FromMinutes(3));
         }
 
         /// <summary>
@@ -113,7 +119,7 @@ namespace PSTConverterWizard.Tests
                     if (button == null)
                         continue;
                     Boxes.Add(text);
-                    form.Invoke(new MethodInvoker(button.PerformClick));
+                    Assert.True(form.BeginInvoke(new MethodInvoker(button.PerformClick)).AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(1)), "the box did not answer");
                 }
                 Thread.Sleep(100);
             }
@@ -134,7 +140,7 @@ namespace PSTConverterWizard.Tests
             try
             {
                 if (!Window.IsDisposed)
-                    Window.Invoke(new MethodInvoker(Window.Close));
+                    Window.BeginInvoke(new MethodInvoker(Window.Close));
             }
             catch (ObjectDisposedException)
             {
