@@ -398,14 +398,14 @@ namespace PSTConverterWizard
         }
 
         /// <summary>
-        /// Closes the window from the worker thread and returns at once, so the caller can still
-        /// show its result boxes.
+        /// Closes the window from the worker thread and returns once it is closed, so the caller
+        /// can still show its result boxes without racing the closing window.
         /// </summary>
         private void KillEntireApplication()
         {
             try
             {
-                BeginInvoke(new MethodInvoker(Close));
+                Invoke(new MethodInvoker(Close));
             }
             catch
             {
@@ -442,9 +442,10 @@ namespace PSTConverterWizard
 
         private void funSetBusyState(bool blBusy)
         {
+            // Waits for the window, so that a box the worker shows next does not race its repaint.
             try
             {
-                BeginInvoke(new MethodInvoker(() =>
+                Invoke(new MethodInvoker(() =>
                 {
                     prgBusy.Style = blBusy ? ProgressBarStyle.Marquee : ProgressBarStyle.Blocks;
                     btnConvert.Enabled = !blBusy;
