@@ -621,6 +621,19 @@ namespace PSTConverterWizard
 
             public static DialogResult Show(string strText, string strCaption, MessageBoxButtons buttons)
             {
+                // While the window is open the box shows on its thread: under Mono, two threads
+                // painting at once can corrupt the native heap.
+                Form mainWindow = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
+                if ((mainWindow != null) && mainWindow.InvokeRequired)
+                {
+                    try
+                    {
+                        return (DialogResult)mainWindow.Invoke(new Func<DialogResult>(() => Show(strText, strCaption, buttons)));
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
+                }
                 using (Form topMostOwner = new Form())
                 {
                     topMostOwner.TopMost = true;
