@@ -442,10 +442,9 @@ namespace PSTConverterWizard
 
         private void funSetBusyState(bool blBusy)
         {
-            // Waits for the window, so that a box the worker shows next does not race its repaint.
             try
             {
-                Invoke(new MethodInvoker(() =>
+                BeginInvoke(new MethodInvoker(() =>
                 {
                     prgBusy.Style = blBusy ? ProgressBarStyle.Marquee : ProgressBarStyle.Blocks;
                     btnConvert.Enabled = !blBusy;
