@@ -168,13 +168,12 @@ namespace PSTConverterWizard
                         string strTemp = srcMboxFiles[counter].ToString().Substring(strTempLen + 1);
 
                         // Only paths longer than 4 characters are tested, so Substring never gets
-                        // a negative start. Replace removes every occurrence of the matched text
-                        // in strTemp, not only the final four characters.
+                        // a negative start. Only the final four characters are removed.
                         if (strTemp.Length > 4)
                         {
                             string strExt = strTemp.Substring(strTemp.Length - 4, 4);
                             if (strExt == A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(5163))
-                                strTemp = strTemp.Replace(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(5163), "");
+                                strTemp = strTemp.Substring(0, strTemp.Length - 4);
                         }
 
                         // Falls back to the file's own path when strSourceDirectory has no

@@ -45,7 +45,7 @@ namespace PSTConverterWizard
                         blDirectoryFound = false;
 
                         string[] strFileList;
-                        strFileList = Directory.GetFiles(tempInput, "*", SearchOption.TopDirectoryOnly);
+                        strFileList = Directory.GetFileSystemEntries(tempInput, "*", SearchOption.TopDirectoryOnly);
                         foreach (string strIndex_File in strFileList)
                         {
                             if (blStopProcess == true)
@@ -359,10 +359,10 @@ namespace PSTConverterWizard
                                             }
                                         }
                                     }
-                                    else
+                                    else if (blMessageRead == false)
                                     {
-                                        // Nothing was buffered, or a message was already read, so
-                                        // the file falls through to the single-message path.
+                                        // Nothing was buffered, so the file falls through to the
+                                        // single-message path.
                                         blFolderExact = false;
                                     }
                                 }
@@ -1562,7 +1562,7 @@ namespace PSTConverterWizard
                                                     // becomes a plain "." followed by CRLF. The message
                                                     // and its MAPI copy are then reloaded from the
                                                     // patched file.
-                                                    strMessageData = strMessageData.Replace("=2E\n", ".\r\n");
+                                                    strMessageData = strMessageData.Replace("=2E\r\n", ".\r\n");
                                                     System.IO.File.WriteAllBytes(strMessageFullPath, System.Text.Encoding.UTF8.GetBytes(strMessageData));
                                                     message = Aspose.Email.MailMessage.Load(strMessageFullPath);
 
@@ -2072,16 +2072,17 @@ namespace PSTConverterWizard
                                             // The HTML stream and the load options refer to the
                                             // same file. The options path is used to resolve
                                             // relative links such as images.
-                                            FileStream filestream = new FileStream(strHtmlFilename, FileMode.Open);
-                                            Aspose.Pdf.HtmlLoadOptions hlo = new Aspose.Pdf.HtmlLoadOptions(strHtmlFilename);
-                                            hlo.PageInfo.IsLandscape = false;
-                                            Aspose.Pdf.Document document = new Aspose.Pdf.Document(filestream, hlo);
+                                            using (FileStream filestream = new FileStream(strHtmlFilename, FileMode.Open))
+                                            {
+                                                Aspose.Pdf.HtmlLoadOptions hlo = new Aspose.Pdf.HtmlLoadOptions(strHtmlFilename);
+                                                hlo.PageInfo.IsLandscape = false;
+                                                Aspose.Pdf.Document document = new Aspose.Pdf.Document(filestream, hlo);
 
-                                            // Without attachments and without blWaterMark, this
-                                            // first save is the final PDF, and the stamped copy
-                                            // below is deleted.
-                                            document.Save(errortempFilename_Value);
-                                            filestream.Close();
+                                                // Without attachments and without blWaterMark, this
+                                                // first save is the final PDF, and the stamped copy
+                                                // below is deleted.
+                                                document.Save(errortempFilename_Value);
+                                            }
 
                                             string strTempFilename_OverallError = folderPath + "\\" + "_FinalError" + ".pdf";
                                             string FILE = strTempFilename_OverallError;
@@ -2090,7 +2091,7 @@ namespace PSTConverterWizard
                                             // "_FinalError.pdf" so that attachments can be
                                             // embedded and the watermark added.
                                             PdfReader reader = new PdfReader(errortempFilename_Value);
-                                            FileStream fileStream = new FileStream(FILE, FileMode.Create);
+                                            using FileStream fileStream = new FileStream(FILE, FileMode.Create);
 
                                             PdfStamper pdfStamper = new PdfStamper(reader, fileStream);
                                             PdfWriter pdfWriter = pdfStamper.Writer;
@@ -2716,13 +2717,11 @@ namespace PSTConverterWizard
                                             string strFileName = string.Empty;
                                             string tempFilename_Value_DOC = string.Empty;
                                             strFileName = funTempSubjectName(mapiMessage, message, intFolderMonitor);
-                                            // The DOC output uses an ".rtf" name, but the content
-                                            // is written with SaveFormat.Doc.
-                                            tempFilename_Value_DOC = folderPath + "\\" + strFileName + ".rtf";
+                                            tempFilename_Value_DOC = folderPath + "\\" + strFileName + ".doc";
                                             if (System.IO.File.Exists(tempFilename_Value_DOC) == true)
                                             {
                                                 tempFilename_Value_DOC = string.Empty;
-                                                tempFilename_Value_DOC = folderPath + "\\" + strFileName + "_" + intFolderMonitor.ToString() + ".rtf";
+                                                tempFilename_Value_DOC = folderPath + "\\" + strFileName + "_" + intFolderMonitor.ToString() + ".doc";
                                             }
 
                                             try
@@ -2739,7 +2738,7 @@ namespace PSTConverterWizard
                                             }
                                             else
                                             {
-                                                tempFilename_Value_DOC = folderPath + "\\" + intFolderMonitor.ToString() + ".rtf";
+                                                tempFilename_Value_DOC = folderPath + "\\" + intFolderMonitor.ToString() + ".doc";
                                             }
 
                                             Aspose.Words.Document doc = null;
@@ -3952,6 +3951,7 @@ namespace PSTConverterWizard
                                             }
                                             catch (Exception)
                                             {
+                                                blFlag = true;
                                             }
                                         }
                                     }

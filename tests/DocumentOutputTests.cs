@@ -58,7 +58,7 @@ namespace PSTConverterWizard.Tests
 
         [Theory]
         [InlineData("RTF", "*.rtf")]
-        [InlineData("DOC", "*.rtf")]
+        [InlineData("DOC", "*.doc")]
         [InlineData("TXT", "*.txt")]
         public void TextDocumentsHoldHeaderAndBody(string target, string pattern)
         {

@@ -235,6 +235,26 @@ namespace PSTConverterWizard.Tests
         }
 
         [Fact]
+        public void MboxWhoseFirstMessageHasNoFromLineKeepsEveryMessage()
+        {
+            string source = Samples.NewFolder();
+            string inbox = Path.Combine(source, "Inbox");
+            Samples.WriteMbox(inbox, new[] { "First", "Second", "Third" }.Select((s, i) => Samples.Message(s, "Body " + i, new DateTime(2024, 6, 1).AddHours(i))));
+            string text = File.ReadAllText(inbox);
+            File.WriteAllText(inbox, text.Substring(text.IndexOf('\n') + 1));
+            Assert.Equal(new[] { "First.eml", "Second.eml", "Third.eml" }, Samples.Files(Run("EML", source), "*.eml").Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void CheckedFolderHoldingAnSbdTreeConvertsItsSubfolders()
+        {
+            string source = Samples.NewFolder();
+            Directory.Move(Samples.ThunderbirdSource(), Path.Combine(source, "Mail"));
+            string destination = Run("EML", source, node => node.Text == "Mail");
+            Assert.Equal(new[] { "Project kickoff.eml", "Project review.eml" }, Samples.Files(destination, "*.eml").Select(Path.GetFileName));
+        }
+
+        [Fact]
         public void CheckedSubfolderOfAnSbdTreeResolvesToItsMailbox()
         {
             string destination = Run("EML", Samples.ThunderbirdSource(), node => node.Text == "Projects");

@@ -106,6 +106,56 @@ namespace PSTConverterWizard.Tests
             Assert.Equal(3, Directory.GetFiles(Path.Combine(url, "tester@example.com", "Inbox"), "*.eml").Length);
         }
 
+        /// <summary>
+        /// A client whose first append fails, as when the server is briefly unavailable.
+        /// </summary>
+        private sealed class FirstAppendFails : IEWSClient
+        {
+            private readonly IEWSClient client;
+            private bool failed;
+
+            public FirstAppendFails(IEWSClient client)
+            {
+                this.client = client;
+            }
+
+            public ExchangeMailboxInfo MailboxInfo => client.MailboxInfo;
+
+            public string AppendMessage(string folderUri, Aspose.Email.MailMessage message)
+            {
+                if (!failed)
+                {
+                    failed = true;
+                    throw new System.Net.WebException("The remote server returned an error: (503) Server Unavailable.");
+                }
+                return client.AppendMessage(folderUri, message);
+            }
+
+            public void SetReadFlag(string messageId, bool isRead) => client.SetReadFlag(messageId, isRead);
+
+            public bool FolderExists(string parentFolderUri, string folderName, out ExchangeFolderInfo folder) => client.FolderExists(parentFolderUri, folderName, out folder);
+
+            public ExchangeFolderInfo CreateFolder(string parentFolderUri, string folderName) => client.CreateFolder(parentFolderUri, folderName);
+
+            public void Dispose() => client.Dispose();
+        }
+
+        [Fact]
+        public void Office365WithoutReconnectTriesAFailedAppendAgain()
+        {
+            string url = Samples.NewFolder();
+            string source = Samples.MboxSource();
+            using (Wizard wizard = new Wizard())
+            {
+                IEWSClient client = EWSClient.GetEWSClient(url, "tester@example.com", "secret", "");
+                ExchangeFolderInfo inbox = client.CreateFolder(client.MailboxInfo.RootUri, "Inbox");
+                typeof(MainWindow).GetField("Client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(wizard.Window, new FirstAppendFails(client));
+                typeof(MainWindow).GetField("tempFilename", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(wizard.Window, wizard.Field<string>("strTempPath"));
+                wizard.Window.ReadFolderStructure(24, null, inbox.Uri, Path.Combine(source, "Inbox"), "Inbox", inbox, null, null, null);
+            }
+            Assert.Equal(3, Directory.GetFiles(Path.Combine(url, "tester@example.com", "Inbox"), "*.eml").Length);
+        }
+
         [Fact]
         public void LotusNotesKeepsOneDocumentPerMessage()
         {

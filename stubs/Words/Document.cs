@@ -1,7 +1,7 @@
 // Stand-in for Aspose.Words' Document (loaded from an HTML file) and its Save to RTF, DOC or plain
 // text. The page's text comes from HtmlAgilityPack (HtmlText.cs); Text writes it as UTF-8 with CRLF
-// line ends, Rtf writes an RTF document of it, and Doc writes the same RTF: no served package
-// writes Word binaries, and the caller names these files ".rtf".
+// line ends, Rtf writes an RTF document of it, and Doc writes the same RTF (under the caller's
+// ".doc" name, which Word opens too): no served package writes Word binaries.
 namespace Aspose.Words
 {
     using System.Globalization;
