@@ -681,11 +681,12 @@ namespace PSTConverterWizard
                                         try
                                         {
                                             string tempFolderName = strFolderName;
-                                            // Everything after the last space is removed. For
+                                            // A number after the last space is removed. For
                                             // example, "Sent Items 12" becomes "Sent Items". A
                                             // segment with no space makes Substring(0, -1) throw,
                                             // and the catch leaves the name unchanged.
-                                            strFolderName = tempFolderName.Substring(0, strFolderName.LastIndexOf(" "));
+                                            if (int.TryParse(strFolderName.Substring(strFolderName.LastIndexOf(" ") + 1), out _))
+                                                strFolderName = tempFolderName.Substring(0, strFolderName.LastIndexOf(" "));
                                         }
                                         catch
                                         {
@@ -885,7 +886,8 @@ namespace PSTConverterWizard
                                         strFolderName = tempFolderPath_TEMP;
                                         try
                                         {
-                                            strFolderName = strFolderName.Substring(0, strFolderName.LastIndexOf(" "));
+                                            if (int.TryParse(strFolderName.Substring(strFolderName.LastIndexOf(" ") + 1), out _))
+                                                strFolderName = strFolderName.Substring(0, strFolderName.LastIndexOf(" "));
                                         }
                                         catch
                                         {
@@ -1134,7 +1136,8 @@ namespace PSTConverterWizard
                                         try
                                         {
                                             string tempFolderName = strFolderName;
-                                            strFolderName = tempFolderName.Substring(0, strFolderName.LastIndexOf(" "));
+                                            if (int.TryParse(strFolderName.Substring(strFolderName.LastIndexOf(" ") + 1), out _))
+                                                strFolderName = tempFolderName.Substring(0, strFolderName.LastIndexOf(" "));
                                         }
                                         catch
                                         {
@@ -1276,7 +1279,8 @@ namespace PSTConverterWizard
                                         try
                                         {
                                             string tempFolderName = strFolderName;
-                                            strFolderName = tempFolderName.Substring(0, strFolderName.LastIndexOf(" "));
+                                            if (int.TryParse(strFolderName.Substring(strFolderName.LastIndexOf(" ") + 1), out _))
+                                                strFolderName = tempFolderName.Substring(0, strFolderName.LastIndexOf(" "));
                                         }
                                         catch
                                         {

@@ -60,7 +60,7 @@ namespace PSTConverterWizard.Tests
         private static string TwoMailboxes()
         {
             string source = Samples.MboxSource();
-            Samples.WriteMbox(Path.Combine(source, "Sent"), new[]
+            Samples.WriteMbox(Path.Combine(source, "Sent Items"), new[]
             {
                 Samples.Message("Sent one", "First sent body.", new DateTime(2024, 6, 1)),
                 Samples.Message("Sent two", "Second sent body.", new DateTime(2024, 6, 2)),
@@ -97,7 +97,7 @@ namespace PSTConverterWizard.Tests
                 }
             });
             Assert.Equal(new[] { "Report attached", "Newsletter with logo", "Plain note" }, Subjects("Migrated21765Inbox"));
-            Assert.Equal(new[] { "Sent one", "Sent two" }, Subjects("Migrated21765Sent"));
+            Assert.Equal(new[] { "Sent one", "Sent two" }, Subjects("Migrated21765Sent Items"));
             Assert.Equal(new[] { "27561Migrated", "25348" }, File.ReadAllLines(log).Skip(File.ReadAllLines(log).Length - 2));
         }
 
@@ -125,8 +125,8 @@ namespace PSTConverterWizard.Tests
         [Fact]
         public void FolderNamesFollowTheHierarchyAndCleaningRules()
         {
-            // "team/shared" makes a parent folder; the mailbox name loses what follows "!" and its
-            // last space, and the LIST wildcard "*" is cleaned by the name check.
+            // "team/shared" makes a parent folder; the mailbox name loses what follows "!" and the
+            // number after its last space, and the LIST wildcard "*" is cleaned by the name check.
             EmptyServer();
             string source = Samples.NewFolder();
             Samples.WriteMbox(Path.Combine(source, "Old*Mail 2020!x"), new[] { Samples.Message("Archived", "archived body", new DateTime(2020, 2, 2)) });
