@@ -262,7 +262,9 @@ namespace PSTConverterWizard
                                 // Manual mbox splitting. A line starting with "From " or "From-"
                                 // starts a new message. The text gathered before it is written to
                                 // a numbered temporary file and parsed as a single message.
-                                streamReader = new StreamReader(strTreePath);
+                                // Latin-1 reads and writes every byte unchanged, whatever the
+                                // message's charset.
+                                streamReader = new StreamReader(strTreePath, System.Text.Encoding.GetEncoding(28591));
                                 if (streamReader != null)
                                 {
                                     tempLineReadData = string.Empty;
@@ -286,7 +288,7 @@ namespace PSTConverterWizard
                                             {
                                                 try
                                                 {
-                                                    System.IO.File.WriteAllBytes(tempMessageFilename, System.Text.Encoding.UTF8.GetBytes(strMessageFullContent));
+                                                    System.IO.File.WriteAllBytes(tempMessageFilename, System.Text.Encoding.GetEncoding(28591).GetBytes(strMessageFullContent));
                                                     // The separator that ended the previous message
                                                     // starts the buffer for the next one, so each
                                                     // message keeps its own "From " line.
@@ -341,7 +343,7 @@ namespace PSTConverterWizard
                                         string tempMessageFilename_Reverse = tempMessageFilename;
 
                                         tempMessageFilename = tempMessageFilename_Reverse + "\\" + intFolderMonitor.ToString();
-                                        System.IO.File.WriteAllBytes(tempMessageFilename, System.Text.Encoding.UTF8.GetBytes(strMessageFullContent));
+                                        System.IO.File.WriteAllBytes(tempMessageFilename, System.Text.Encoding.GetEncoding(28591).GetBytes(strMessageFullContent));
 
                                         tempMboxFileStream = new FileStream(tempMessageFilename, FileMode.Open, FileAccess.Read);
                                         mboxrReader = new Aspose.Email.Storage.Mbox.MboxrdStorageReader(tempMboxFileStream, false);
@@ -4034,7 +4036,7 @@ namespace PSTConverterWizard
                                         {
                                             try
                                             {
-                                                using (StreamWriter streamWriter = File.AppendText(tempMessageFilename))
+                                                using (StreamWriter streamWriter = new StreamWriter(tempMessageFilename, true, System.Text.Encoding.GetEncoding(28591)))
                                                 {
                                                     // The buffer at this point holds only the separator
                                                     // text kept from the last pass, and it is written
@@ -4076,7 +4078,7 @@ namespace PSTConverterWizard
                                     // and the buffer is cleared. Memory use does not grow with
                                     // message size.
                                     strMessageFullContent += tempLineReadData;
-                                    using (StreamWriter streamWriter = File.AppendText(tempMessageFilename))
+                                    using (StreamWriter streamWriter = new StreamWriter(tempMessageFilename, true, System.Text.Encoding.GetEncoding(28591)))
                                     {
                                         streamWriter.WriteLine(strMessageFullContent);
                                     }

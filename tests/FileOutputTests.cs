@@ -207,6 +207,15 @@ namespace PSTConverterWizard.Tests
         }
 
         [Fact]
+        public void EightBitLatin1MessageKeepsItsAccents()
+        {
+            string source = Samples.NewFolder();
+            Directory.CreateDirectory(Path.Combine(source, "Saved"));
+            File.WriteAllBytes(Path.Combine(source, "Saved", "letter.eml"), Encoding.GetEncoding(28591).GetBytes("From: Alice Sender <alice@example.com>\r\nSubject: Greetings\r\nDate: Mon, 1 Jul 2024 09:00:00 +0000\r\nMIME-Version: 1.0\r\nContent-Type: text/plain; charset=iso-8859-1\r\nContent-Transfer-Encoding: 8bit\r\n\r\nGr\u00fc\u00dfe aus M\u00fcnchen\r\n"));
+            Assert.Equal("Gr\u00fc\u00dfe aus M\u00fcnchen", Samples.Read(Samples.Files(Run("EML", source), "*.eml").Single()).TextBody.Trim());
+        }
+
+        [Fact]
         public void TrialStopsAfterTwentyFiveMessagesOfAMailbox()
         {
             string source = Samples.NewFolder();
