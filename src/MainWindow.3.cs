@@ -1885,7 +1885,7 @@ namespace PSTConverterWizard
                                         strFileName = funTempSubjectName(mapiMessage, message, intFolderMonitor);
                                         tempFilename_Value = folderPath + "\\" + strFileName + ".eml";
 
-                                        if (System.IO.File.Exists(tempFilename_Value) == true)
+                                        if ((System.IO.File.Exists(tempFilename_Value) == true) || (System.IO.File.Exists(tempFilename_Value + cls_Variables.strExtention_SIEVE) == true))
                                         {
                                             tempFilename_Value = string.Empty;
                                             tempFilename_Value = folderPath + "\\" + strFileName + "_" + intFolderMonitor.ToString() + ".eml";

@@ -81,7 +81,9 @@ namespace PSTConverterWizard.Tests
         [Fact]
         public void EmlForSieveAddsTheSieveExtension()
         {
-            Assert.Equal(3, Samples.Files(Run("EML for SIEVE"), "*.eml.sieve").Length);
+            string source = Samples.NewFolder();
+            Samples.WriteMbox(Path.Combine(source, "Inbox"), Samples.ThreeMessages().Concat(new[] { Samples.Message("Plain note", "Another note.", new DateTime(2024, 1, 13)) }));
+            Assert.Equal(4, Samples.Files(Run("EML for SIEVE", source), "*.eml.sieve").Length);
         }
 
         [Fact]
