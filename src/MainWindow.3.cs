@@ -1786,11 +1786,15 @@ namespace PSTConverterWizard
                                                         try
                                                         {
                                                             string targetFilePath = tempLocalFilename + "\\" + fileName;
-                                                            // An attachment file that already exists is kept,
-                                                            // not overwritten. Messages with the same attachment
-                                                            // name therefore link to the first file saved.
-                                                            if (!System.IO.File.Exists(targetFilePath))
-                                                                attachment.Save(targetFilePath);
+                                                            // A name already saved by an earlier message gets
+                                                            // the message counter in front, as in the other
+                                                            // outputs, so no attachment is lost.
+                                                            if (System.IO.File.Exists(targetFilePath))
+                                                            {
+                                                                fileName = intFolderMonitor.ToString() + "_" + fileName;
+                                                                targetFilePath = tempLocalFilename + "\\" + fileName;
+                                                            }
+                                                            attachment.Save(targetFilePath);
                                                         }
                                                         catch
                                                         {

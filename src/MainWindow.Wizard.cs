@@ -523,6 +523,8 @@ namespace PSTConverterWizard
                 if (string.IsNullOrEmpty(fileName))
                     continue;
                 Directory.CreateDirectory(strAttachmentsFolder);
+                if (File.Exists(strAttachmentsFolder + A.GetTranslation("L11") + fileName))
+                    fileName = Path.GetFileNameWithoutExtension(strTargetFilename) + "_" + fileName;
                 attachment.Save(strAttachmentsFolder + A.GetTranslation("L11") + fileName);
                 strAttachments = strAttachments + "<a href='Attachments/" + fileName + "'>" + WebUtility.HtmlEncode(fileName) + "</a><br>";
             }

@@ -98,6 +98,24 @@ namespace PSTConverterWizard.Tests
             Assert.Empty(Samples.Files(folder, "*.msg"));
         }
 
+        [Theory]
+        [InlineData("HTML")]
+        [InlineData("Document")]
+        public void TwoAttachmentsWithOneNameAreBothKept(string target)
+        {
+            string source = Samples.NewFolder();
+            Samples.WriteMbox(Path.Combine(source, "Inbox"), new[] { "first copy", "second copy" }.Select((text, i) =>
+            {
+                MimeMessage message = Samples.Message("Invoice " + i, "", new DateTime(2024, 7, 1).AddDays(i));
+                BodyBuilder builder = new BodyBuilder { TextBody = "See attached." };
+                builder.Attachments.Add("invoice.txt", Encoding.UTF8.GetBytes(text), new ContentType("text", "plain"));
+                message.Body = builder.ToMessageBody();
+                return message;
+            }));
+            string folder = Path.Combine(Run(target, source), "Inbox", "Attachments");
+            Assert.Equal(new[] { "first copy", "second copy" }, Directory.GetFiles(folder).Select(File.ReadAllText).OrderBy(text => text));
+        }
+
         [Fact]
         public void MhtmlIsOneRelatedFileWithTheImage()
         {
