@@ -3040,6 +3040,10 @@ namespace PSTConverterWizard
                                     }
                                     else if (iSavingType == 12)
                                     {
+                                        // A checked folder's later mailbox files each get their
+                                        // own MBOX file inside the folder's output folder.
+                                        if (mbowWriter == null)
+                                            mbowWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(folderPath + "\\" + Path.GetFileName(strTreePath) + ".mbox", false);
                                         mbowWriter.WriteMessage(message);
                                         intMessageMigratedCounter++;
                                     }

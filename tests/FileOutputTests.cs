@@ -159,6 +159,13 @@ namespace PSTConverterWizard.Tests
             Assert.Equal(Subjects, ReadMbox(Path.Combine(destination, "Inbox.mbox")).Select(m => m.Subject));
             Assert.Equal(new[] { "Project kickoff", "Project review" }, ReadMbox(Path.Combine(destination, "Inbox", "Projects.mbox")).Select(m => m.Subject));
             Assert.Equal(2, Samples.Files(destination, "*.mbox").Length);
+
+            // A checked folder: each mailbox file of its tree is written, not only the first.
+            string source = Samples.NewFolder();
+            Directory.Move(Samples.ThunderbirdSource(), Path.Combine(source, "Mail"));
+            Samples.WriteMbox(Path.Combine(source, "Mail", "Inbox.sbd", "Archive"), new[] { Samples.Message("Archived", "Old news.", new DateTime(2023, 1, 1)) });
+            destination = Run("MBOX per folder", source, node => node.Text == "Mail");
+            Assert.Equal(new[] { "Archived", "Project kickoff", "Project review" }, Samples.Files(destination, "*.mbox").SelectMany(ReadMbox).Select(m => m.Subject).OrderBy(s => s));
         }
 
         [Fact]
