@@ -2127,11 +2127,11 @@ namespace PSTConverterWizard
                                                     if (fileName != null)
                                                     {
                                                         fileName = funAttachmentFileName(fileName);
-                                                        // Each attachment is saved next to the PDF,
-                                                        // embedded, and then deleted. Attachments with the
-                                                        // same name overwrite each other during this step.
-                                                        attachment.Save(folderPath + '\\' + fileName);
-                                                        string fileSpec = folderPath + '\\' + fileName;
+                                                        // Each attachment is saved in the temporary folder,
+                                                        // embedded, and then deleted, so it never replaces a
+                                                        // PDF already written to the output folder.
+                                                        attachment.Save(tempFilename + '\\' + fileName);
+                                                        string fileSpec = tempFilename + '\\' + fileName;
                                                         PdfFileSpecification filespec = PdfFileSpecification.FileEmbedded(pdfWriter, fileSpec, fileSpec, null);
                                                         pdfWriter.AddFileAttachment(fileSpec, filespec);
                                                         if (File.Exists(fileSpec))

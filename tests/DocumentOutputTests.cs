@@ -1,8 +1,10 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using iTextSharp.text.pdf;
+using MimeKit;
 using Xunit;
 
 namespace PSTConverterWizard.Tests
@@ -12,12 +14,12 @@ namespace PSTConverterWizard.Tests
     /// </summary>
     public class DocumentOutputTests
     {
-        private static string Run(string target)
+        private static string Run(string target, string source = null)
         {
             string destination = Samples.NewFolder();
             using (Wizard wizard = new Wizard())
             {
-                wizard.Choose(Samples.MboxSource(), target, destination);
+                wizard.Choose(source ?? Samples.MboxSource(), target, destination);
                 wizard.Convert();
             }
             return Path.Combine(destination, "Inbox");
@@ -54,6 +56,21 @@ namespace PSTConverterWizard.Tests
 
             Assert.Equal("", reader.Info["Author"]);
             Assert.Equal("", reader.Info["Title"]);
+        }
+
+        [Fact]
+        public void PdfAttachmentNamedLikeAnEarlierPdfLeavesThatPdf()
+        {
+            string source = Samples.NewFolder();
+            Samples.WriteMbox(Path.Combine(source, "Inbox"), Enumerable.Range(1, 2).Select(i =>
+            {
+                MimeMessage message = Samples.Message("Invoice", "", new DateTime(2024, 8, i));
+                BodyBuilder builder = new BodyBuilder { TextBody = "Invoice " + i };
+                builder.Attachments.Add("Invoice.pdf", Encoding.UTF8.GetBytes("invoice " + i), new ContentType("application", "pdf"));
+                message.Body = builder.ToMessageBody();
+                return message;
+            }));
+            Assert.Equal(2, Directory.GetFiles(Run("PDF", source), "Invoice*.pdf").Length);
         }
 
         [Theory]
