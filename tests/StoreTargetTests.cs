@@ -86,22 +86,30 @@ namespace PSTConverterWizard.Tests
             Assert.All(messages, m => Assert.Contains(Path.GetFileNameWithoutExtension(m) + " read", flags));
         }
 
+        /// <summary>
+        /// Reads a made mailbox straight into the Inbox folder through the given client.
+        /// </summary>
+        private static void ReadIntoInbox(int savingType, IEWSClient client, ExchangeFolderInfo inbox)
+        {
+            string source = Samples.MboxSource();
+            using (Wizard wizard = new Wizard())
+            {
+                typeof(MainWindow).GetField("Client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(wizard.Window, client);
+                typeof(MainWindow).GetField("tempFilename", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(wizard.Window, wizard.Field<string>("strTempPath"));
+                wizard.Window.ReadFolderStructure(savingType, null, inbox.Uri, Path.Combine(source, "Inbox"), "Inbox", inbox, null, null, null);
+            }
+        }
+
         [Fact]
         public void Office365ReconnectsOnUnauthorized()
         {
             string url = Samples.NewFolder();
-            string source = Samples.MboxSource();
             Wizard.WithSettings(new Dictionary<string, string> { { "Office365Url", url } }, () =>
             {
-                using (Wizard wizard = new Wizard())
-                {
-                    IEWSClient expired = EWSClient.GetEWSClient(url, "tester@example.com", "secret", "");
-                    ExchangeFolderInfo inbox = expired.CreateFolder(expired.MailboxInfo.RootUri, "Inbox");
-                    expired.Dispose();
-                    typeof(MainWindow).GetField("Client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(wizard.Window, expired);
-                    typeof(MainWindow).GetField("tempFilename", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(wizard.Window, wizard.Field<string>("strTempPath"));
-                    wizard.Window.ReadFolderStructure(11, null, inbox.Uri, Path.Combine(source, "Inbox"), "Inbox", inbox, null, null, null);
-                }
+                IEWSClient expired = EWSClient.GetEWSClient(url, "tester@example.com", "secret", "");
+                ExchangeFolderInfo inbox = expired.CreateFolder(expired.MailboxInfo.RootUri, "Inbox");
+                expired.Dispose();
+                ReadIntoInbox(11, expired, inbox);
             });
             Assert.Equal(3, Directory.GetFiles(Path.Combine(url, "tester@example.com", "Inbox"), "*.eml").Length);
         }
@@ -144,15 +152,9 @@ namespace PSTConverterWizard.Tests
         public void Office365WithoutReconnectTriesAFailedAppendAgain()
         {
             string url = Samples.NewFolder();
-            string source = Samples.MboxSource();
-            using (Wizard wizard = new Wizard())
-            {
-                IEWSClient client = EWSClient.GetEWSClient(url, "tester@example.com", "secret", "");
-                ExchangeFolderInfo inbox = client.CreateFolder(client.MailboxInfo.RootUri, "Inbox");
-                typeof(MainWindow).GetField("Client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(wizard.Window, new FirstAppendFails(client));
-                typeof(MainWindow).GetField("tempFilename", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(wizard.Window, wizard.Field<string>("strTempPath"));
-                wizard.Window.ReadFolderStructure(24, null, inbox.Uri, Path.Combine(source, "Inbox"), "Inbox", inbox, null, null, null);
-            }
+            IEWSClient client = EWSClient.GetEWSClient(url, "tester@example.com", "secret", "");
+            ExchangeFolderInfo inbox = client.CreateFolder(client.MailboxInfo.RootUri, "Inbox");
+            ReadIntoInbox(24, new FirstAppendFails(client), inbox);
             Assert.Equal(3, Directory.GetFiles(Path.Combine(url, "tester@example.com", "Inbox"), "*.eml").Length);
         }
 
