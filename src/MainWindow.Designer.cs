@@ -36,7 +36,7 @@ namespace PSTConverterWizard
             this.txtDestination = new System.Windows.Forms.TextBox();
             this.lblAccessToken = new System.Windows.Forms.Label();
             this.txtAccessToken = new System.Windows.Forms.TextBox();
-            this.c2d479b9e892e091cdcd8153df9bbc33f = new System.Windows.Forms.CheckBox();
+            this.chk_DeleteTargetFolder = new System.Windows.Forms.CheckBox();
             this.chk_Office365 = new System.Windows.Forms.CheckBox();
             this.chk_SchemaValidate = new System.Windows.Forms.CheckBox();
             this.chk_FolderNameFix = new System.Windows.Forms.CheckBox();
@@ -124,7 +124,7 @@ namespace PSTConverterWizard
             this.pnlTarget.Controls.Add(this.txtDestination);
             this.pnlTarget.Controls.Add(this.lblAccessToken);
             this.pnlTarget.Controls.Add(this.txtAccessToken);
-            this.pnlTarget.Controls.Add(this.c2d479b9e892e091cdcd8153df9bbc33f);
+            this.pnlTarget.Controls.Add(this.chk_DeleteTargetFolder);
             this.pnlTarget.Controls.Add(this.chk_Office365);
             this.pnlTarget.Controls.Add(this.chk_SchemaValidate);
             this.pnlTarget.Controls.Add(this.chk_FolderNameFix);
@@ -175,12 +175,12 @@ namespace PSTConverterWizard
             this.txtAccessToken.Size = new System.Drawing.Size(330, 20);
             this.txtAccessToken.TextChanged += new System.EventHandler(this.Txtboss_TextChanged);
             //
-            // c2d479b9e892e091cdcd8153df9bbc33f
+            // chk_DeleteTargetFolder
             //
-            this.c2d479b9e892e091cdcd8153df9bbc33f.AutoSize = true;
-            this.c2d479b9e892e091cdcd8153df9bbc33f.Location = new System.Drawing.Point(270, 104);
-            this.c2d479b9e892e091cdcd8153df9bbc33f.Name = "c2d479b9e892e091cdcd8153df9bbc33f";
-            this.c2d479b9e892e091cdcd8153df9bbc33f.Text = "Delete the target folder first";
+            this.chk_DeleteTargetFolder.AutoSize = true;
+            this.chk_DeleteTargetFolder.Location = new System.Drawing.Point(270, 104);
+            this.chk_DeleteTargetFolder.Name = "chk_DeleteTargetFolder";
+            this.chk_DeleteTargetFolder.Text = "Delete the target folder first";
             //
             // chk_Office365
             //
@@ -336,7 +336,7 @@ namespace PSTConverterWizard
         private System.Windows.Forms.TextBox txtDestination;
         private System.Windows.Forms.Label lblAccessToken;
         private System.Windows.Forms.TextBox txtAccessToken;
-        private System.Windows.Forms.CheckBox c2d479b9e892e091cdcd8153df9bbc33f;
+        private System.Windows.Forms.CheckBox chk_DeleteTargetFolder;
         private System.Windows.Forms.CheckBox chk_Office365;
         private System.Windows.Forms.CheckBox chk_SchemaValidate;
         private System.Windows.Forms.CheckBox chk_FolderNameFix;

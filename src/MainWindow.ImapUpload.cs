@@ -73,7 +73,7 @@ namespace PSTConverterWizard
                             {
                                 // Deleting the target folder is best effort. A folder that does
                                 // not exist, or a server error, is ignored and the copy continues.
-                                if (c2d479b9e892e091cdcd8153df9bbc33f.Checked)
+                                if (chk_DeleteTargetFolder.Checked)
                                 {
                                     bool isFolderDeleted = chilkatImap.DeleteMailbox(txtAccessToken.Text.ToString());
                                 }
@@ -96,7 +96,7 @@ namespace PSTConverterWizard
                         /////Delete folder if it exists
                         try
                         {
-                            if (c2d479b9e892e091cdcd8153df9bbc33f.Checked)
+                            if (chk_DeleteTargetFolder.Checked)
                                 asposeImapClient.DeleteFolder(txtAccessToken.Text.ToString());
                         }
                         catch { }
@@ -113,7 +113,7 @@ namespace PSTConverterWizard
                             {
 
                                 /////Delete folder if it exists
-                                if (c2d479b9e892e091cdcd8153df9bbc33f.Checked)
+                                if (chk_DeleteTargetFolder.Checked)
                                 {
                                     // The delete result is not checked, and this call is outside a
                                     // try. A throw here goes to the outer catch and closes the
@@ -150,14 +150,14 @@ namespace PSTConverterWizard
 
                         // When the target folder was deleted first, the user-name prefix is
                         // dropped, so the copied folders start at the mailbox root.
-                        if (c2d479b9e892e091cdcd8153df9bbc33f.Checked)
+                        if (chk_DeleteTargetFolder.Checked)
                         {
                             strExportingUserName = string.Empty;
                         }
 
                         // The cancel flag is checked once per file. A file already being copied
                         // finishes before the loop stops.
-                        if (c37efa1990a25788a435fc2bfa09e81f1 == true)
+                        if (blCancelRequested == true)
                             break;
 
                         strParentFolder = string.Empty;
@@ -240,7 +240,7 @@ namespace PSTConverterWizard
                         {
                             // The flag picks which separator joins the prefix and the parent
                             // folder path.
-                            if (cb4bd067211313f8213ec9bf4be95dae9 == true)
+                            if (blAlternativeSeparator == true)
                             {
                                 strExportingFolderName = strExportingUserName
                                     + A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(24770) + strParentFolder;
@@ -257,12 +257,12 @@ namespace PSTConverterWizard
                                 // The client and the current file are stored in fields before the
                                 // copy. ReadFolderStructure is handed the same Chilkat client as
                                 // an argument.
-                                c9a8d2874d0aa8162f6e7c8e9e1ffce73 = chilkatImap;
-                                c66f4f23e447a7688a01f1989bdf4d9bd = srcMboxFiles[counter].ToString();
+                                chilkatImap_Target = chilkatImap;
+                                strCurrentUploadFile = srcMboxFiles[counter].ToString();
                                 /////read folders recursively and transfer mails to IMAP
                                 int intImportingType = 21;		//  To IMAP account
                                 ReadFolderStructure(intImportingType, null, strExportingFolderName, srcMboxFiles[counter].ToString()
-                                    , string.Empty, cb7e520ae5ab04f161a0c1c0421c397d9, null, chilkatImap, null);
+                                    , string.Empty, office365Folder_Target, null, chilkatImap, null);
                             }
                             else
                             {
@@ -297,7 +297,7 @@ namespace PSTConverterWizard
                         }
                         else
                         {
-                            c66f4f23e447a7688a01f1989bdf4d9bd = srcMboxFiles[counter].ToString();
+                            strCurrentUploadFile = srcMboxFiles[counter].ToString();
                             /////read folders recursively and transfer mails to IMAP
                             int intImportingType = 21;			//// To IMAP account
 
@@ -306,7 +306,7 @@ namespace PSTConverterWizard
                             ReadFolderStructure(intImportingType, null,
                                 strExportingFolderName,
                                 srcMboxFiles[counter].ToString(),
-                                string.Empty, cb7e520ae5ab04f161a0c1c0421c397d9, asposeImapClient,
+                                string.Empty, office365Folder_Target, asposeImapClient,
                                 null, mailBeeImap);
                         }
 
@@ -349,13 +349,13 @@ namespace PSTConverterWizard
 
                 var strDestEmailID = txtAccessToken.Text.Trim();
                 string strResult;
-                if (c2d479b9e892e091cdcd8153df9bbc33f.Checked)
+                if (chk_DeleteTargetFolder.Checked)
                 {
                     // With delete-first on, the address is blanked, so the result text ends
                     // without it.
                     strDestEmailID = "";
 
-                    if (c37efa1990a25788a435fc2bfa09e81f1 == true)
+                    if (blCancelRequested == true)
                         strResult = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25079);
                     else
                         strResult = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25118);
@@ -377,7 +377,7 @@ namespace PSTConverterWizard
                 }
                 else
                 {
-                    if (c37efa1990a25788a435fc2bfa09e81f1 == true)
+                    if (blCancelRequested == true)
                         strResult = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25079);
                     else
                         strResult = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25118);
@@ -417,7 +417,7 @@ namespace PSTConverterWizard
                     // shown.
                     WriteLogEntry(strLogText);
 
-                    if (c37efa1990a25788a435fc2bfa09e81f1 == true)
+                    if (blCancelRequested == true)
                         WriteLogEntry(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25293));
                     else
                         WriteLogEntry(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25348));
@@ -430,7 +430,7 @@ namespace PSTConverterWizard
                 MainWindow.TopMostMessageBox.Show(strResult, strSoftwareTitle);
 
                 // The extra notice is shown only when this flag was set during the copy.
-                if (c37616df06cc2a7225daca74f911c6e28 == true)
+                if (blShowExtraNotice == true)
                 {
                     strResult = A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(25433);
                     MainWindow.TopMostMessageBox.Show(strResult, strSoftwareTitle);

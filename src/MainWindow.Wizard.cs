@@ -69,13 +69,13 @@ namespace PSTConverterWizard
         private readonly HashSet<string> lstMessagesSeen = new HashSet<string>();
         private readonly object objFileLock = new object();
 
-        // Fields of the IMAP upload (MainWindow.2.cs) that have no readable name.
-        private bool cb4bd067211313f8213ec9bf4be95dae9;                                  // alternative separator after the account prefix
-        private Aspose.Email.Clients.Exchange.ExchangeFolderInfo cb7e520ae5ab04f161a0c1c0421c397d9;
-        private Chilkat.Imap c9a8d2874d0aa8162f6e7c8e9e1ffce73;                        // the Chilkat client of the running upload
-        private string c66f4f23e447a7688a01f1989bdf4d9bd;                                // the file being uploaded
-        private bool c37616df06cc2a7225daca74f911c6e28;                                  // extra notice after the result
-        private bool c37efa1990a25788a435fc2bfa09e81f1;                                  // cancel request, read once per file
+        // Fields of the IMAP upload (MainWindow.ImapUpload.cs).
+        private bool blAlternativeSeparator;
+        private Aspose.Email.Clients.Exchange.ExchangeFolderInfo office365Folder_Target;
+        private Chilkat.Imap chilkatImap_Target;
+        private string strCurrentUploadFile;
+        private bool blShowExtraNotice;
+        private bool blCancelRequested;
 
         /// <summary>
         /// One entry of the target list: the output ReadFolderStructure writes and the protocol
@@ -115,7 +115,7 @@ namespace PSTConverterWizard
                 intImapLibrary = int.Parse(setting("ImapLibrary"));
                 blSOGo = bool.Parse(setting("SOGo"));
                 blEnableLog = bool.Parse(setting("EnableLog"));
-                cb4bd067211313f8213ec9bf4be95dae9 = bool.Parse(setting("AlternativeSeparator"));
+                blAlternativeSeparator = bool.Parse(setting("AlternativeSeparator"));
                 strFailedMessagesPath = setting("FailedMessagesPath");
                 if (strFailedMessagesPath.Length == 0)
                     strFailedMessagesPath = strInstallationPath + A.GetTranslation("L11") + "FailedMessages";

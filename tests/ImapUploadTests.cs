@@ -114,7 +114,7 @@ namespace PSTConverterWizard.Tests
             using (Wizard wizard = Upload(Samples.MboxSource(), window =>
             {
                 Set(window, "txtAccessToken", "OldTop");
-                ((CheckBox)window.Controls.Find("c2d479b9e892e091cdcd8153df9bbc33f", true).Single()).Checked = true;
+                ((CheckBox)window.Controls.Find("chk_DeleteTargetFolder", true).Single()).Checked = true;
             }))
             {
             }
