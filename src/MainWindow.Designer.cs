@@ -34,8 +34,8 @@ namespace PSTConverterWizard
             this.lstTarget = new System.Windows.Forms.ListBox();
             this.lblDestination = new System.Windows.Forms.Label();
             this.txtDestination = new System.Windows.Forms.TextBox();
-            this.lblAccessToken = new System.Windows.Forms.Label();
-            this.txtAccessToken = new System.Windows.Forms.TextBox();
+            this.lblDestinationAccount = new System.Windows.Forms.Label();
+            this.txtDestinationAccount = new System.Windows.Forms.TextBox();
             this.chk_DeleteTargetFolder = new System.Windows.Forms.CheckBox();
             this.chk_Office365 = new System.Windows.Forms.CheckBox();
             this.chk_SchemaValidate = new System.Windows.Forms.CheckBox();
@@ -122,8 +122,8 @@ namespace PSTConverterWizard
             this.pnlTarget.Controls.Add(this.lstTarget);
             this.pnlTarget.Controls.Add(this.lblDestination);
             this.pnlTarget.Controls.Add(this.txtDestination);
-            this.pnlTarget.Controls.Add(this.lblAccessToken);
-            this.pnlTarget.Controls.Add(this.txtAccessToken);
+            this.pnlTarget.Controls.Add(this.lblDestinationAccount);
+            this.pnlTarget.Controls.Add(this.txtDestinationAccount);
             this.pnlTarget.Controls.Add(this.chk_DeleteTargetFolder);
             this.pnlTarget.Controls.Add(this.chk_Office365);
             this.pnlTarget.Controls.Add(this.chk_SchemaValidate);
@@ -161,19 +161,19 @@ namespace PSTConverterWizard
             this.txtDestination.Name = "txtDestination";
             this.txtDestination.Size = new System.Drawing.Size(330, 20);
             //
-            // lblAccessToken
+            // lblDestinationAccount
             //
-            this.lblAccessToken.AutoSize = true;
-            this.lblAccessToken.Location = new System.Drawing.Point(270, 54);
-            this.lblAccessToken.Name = "lblAccessToken";
-            this.lblAccessToken.Text = "Destination account / top folder:";
+            this.lblDestinationAccount.AutoSize = true;
+            this.lblDestinationAccount.Location = new System.Drawing.Point(270, 54);
+            this.lblDestinationAccount.Name = "lblDestinationAccount";
+            this.lblDestinationAccount.Text = "Destination account / top folder:";
             //
-            // txtAccessToken
+            // txtDestinationAccount
             //
-            this.txtAccessToken.Location = new System.Drawing.Point(270, 72);
-            this.txtAccessToken.Name = "txtAccessToken";
-            this.txtAccessToken.Size = new System.Drawing.Size(330, 20);
-            this.txtAccessToken.TextChanged += new System.EventHandler(this.Txtboss_TextChanged);
+            this.txtDestinationAccount.Location = new System.Drawing.Point(270, 72);
+            this.txtDestinationAccount.Name = "txtDestinationAccount";
+            this.txtDestinationAccount.Size = new System.Drawing.Size(330, 20);
+            this.txtDestinationAccount.TextChanged += new System.EventHandler(this.TxtDestinationAccount_TextChanged);
             //
             // chk_DeleteTargetFolder
             //
@@ -334,8 +334,8 @@ namespace PSTConverterWizard
         private System.Windows.Forms.ListBox lstTarget;
         private System.Windows.Forms.Label lblDestination;
         private System.Windows.Forms.TextBox txtDestination;
-        private System.Windows.Forms.Label lblAccessToken;
-        private System.Windows.Forms.TextBox txtAccessToken;
+        private System.Windows.Forms.Label lblDestinationAccount;
+        private System.Windows.Forms.TextBox txtDestinationAccount;
         private System.Windows.Forms.CheckBox chk_DeleteTargetFolder;
         private System.Windows.Forms.CheckBox chk_Office365;
         private System.Windows.Forms.CheckBox chk_SchemaValidate;

@@ -61,7 +61,7 @@ namespace PSTConverterWizard
 
                     // A failed connect sets isLoggedIn to false. That failure only shows up inside
                     // the loop, on the first file, where the warning and shutdown happen.
-                    bool isConnected = chilkatImap.Connect(strLastMigratedUser);
+                    bool isConnected = chilkatImap.Connect(strHost_Target);
 
                     if (isConnected == true)
                     {
@@ -75,7 +75,7 @@ namespace PSTConverterWizard
                                 // not exist, or a server error, is ignored and the copy continues.
                                 if (chk_DeleteTargetFolder.Checked)
                                 {
-                                    bool isFolderDeleted = chilkatImap.DeleteMailbox(txtAccessToken.Text.ToString());
+                                    bool isFolderDeleted = chilkatImap.DeleteMailbox(txtDestinationAccount.Text.ToString());
                                 }
                             }
                             catch { }
@@ -88,7 +88,7 @@ namespace PSTConverterWizard
                 {
                     if (intImapLibrary == 0)
                     {
-                        asposeImapClient = new Aspose.Email.Clients.Imap.ImapClient(strLastMigratedUser, intPort_Target, strUserId_Target, strPassword_Target);
+                        asposeImapClient = new Aspose.Email.Clients.Imap.ImapClient(strHost_Target, intPort_Target, strUserId_Target, strPassword_Target);
                         // The timeout is 400000 ms, which is 400 seconds per operation.
                         asposeImapClient.Timeout = 400000;
 
@@ -97,7 +97,7 @@ namespace PSTConverterWizard
                         try
                         {
                             if (chk_DeleteTargetFolder.Checked)
-                                asposeImapClient.DeleteFolder(txtAccessToken.Text.ToString());
+                                asposeImapClient.DeleteFolder(txtDestinationAccount.Text.ToString());
                         }
                         catch { }
                     }
@@ -107,7 +107,7 @@ namespace PSTConverterWizard
                         // object is used for the copy and the disconnect.
                         mailBeeImap = new MailBee.ImapMail.Imap();
 
-                        if (mailBeeImap.Connect(strLastMigratedUser, intPort_Target))						// Connect
+                        if (mailBeeImap.Connect(strHost_Target, intPort_Target))						// Connect
                         {
                             if (mailBeeImap.Login(strUserId_Target, strPassword_Target) == true)
                             {
@@ -118,7 +118,7 @@ namespace PSTConverterWizard
                                     // The delete result is not checked, and this call is outside a
                                     // try. A throw here goes to the outer catch and closes the
                                     // application.
-                                    var use = mailBeeImap.DeleteFolder(txtAccessToken.Text.ToString());
+                                    var use = mailBeeImap.DeleteFolder(txtDestinationAccount.Text.ToString());
                                 }
 
                                 //// debug
@@ -145,7 +145,7 @@ namespace PSTConverterWizard
                 {
                     try
                     {
-                        var strExportingUserName = txtAccessToken.Text.ToString();
+                        var strExportingUserName = txtDestinationAccount.Text.ToString();
                         string strParentFolder = string.Empty;
 
                         // When the target folder was deleted first, the user-name prefix is
@@ -347,7 +347,7 @@ namespace PSTConverterWizard
                     catch { }
                 }
 
-                var strDestEmailID = txtAccessToken.Text.Trim();
+                var strDestEmailID = txtDestinationAccount.Text.Trim();
                 string strResult;
                 if (chk_DeleteTargetFolder.Checked)
                 {

@@ -19,7 +19,7 @@ namespace PSTConverterWizard
         /// OPIM MBOX and 23 document output. Every failure inside is swallowed so that one bad file
         /// never stops the rest of the run.
         /// </summary>
-        public void ReadFolderStructure(int iSavingType, Aspose.Email.Storage.Pst.FolderInfo folderInfo_Write, string folderPath, string strTreePath, string strCurrentFolder, Aspose.Email.Clients.Exchange.ExchangeFolderInfo parentOffice365Folder, Aspose.Email.Clients.Imap.ImapClient clientImapTarget, Chilkat.Imap clientImapTargetChilkat, MailBee.ImapMail.Imap clientImapTargetX)
+        public void ReadFolderStructure(int iSavingType, Aspose.Email.Storage.Pst.FolderInfo folderInfo_Write, string folderPath, string strTreePath, string strCurrentFolder, Aspose.Email.Clients.Exchange.ExchangeFolderInfo parentOffice365Folder, Aspose.Email.Clients.Imap.ImapClient clientImapTarget, Chilkat.Imap clientImapTargetChilkat, MailBee.ImapMail.Imap clientImapTargetMailBee)
         {
             // The outer catch is empty, so a failure anywhere in the walk ends this call quietly
             // and the caller carries on.
@@ -184,13 +184,13 @@ namespace PSTConverterWizard
                         Aspose.Email.Storage.Mbox.MboxrdStorageReader mboxrReader = null;
                         Aspose.Email.Clients.Exchange.ExchangeFolderInfo parentFolderCurrent = parentOffice365Folder;
 
-                        int intMessageCount = strTreePath.LastIndexOf('\\');
+                        int intSeparatorIndex = strTreePath.LastIndexOf('\\');
 
                         string strFolderName = string.Empty;
 
-                        if (intMessageCount != -1)
+                        if (intSeparatorIndex != -1)
                         {
-                            string strFolderNameTemp = strTreePath.Substring(intMessageCount + 1);
+                            string strFolderNameTemp = strTreePath.Substring(intSeparatorIndex + 1);
                             strFolderName = strFolderNameTemp;
                             // Display names longer than 40 characters keep only their last 40
                             // characters behind "...". For example, a 50-character name becomes
@@ -1050,7 +1050,7 @@ namespace PSTConverterWizard
                                                                     try
                                                                     {
                                                                         bool bTemp;
-                                                                        bTemp = clientImapTargetChilkat.Connect(strLastMigratedUser);
+                                                                        bTemp = clientImapTargetChilkat.Connect(strHost_Target);
                                                                         bool blConnected = true;
                                                                         if (bTemp)
                                                                         {
@@ -1101,15 +1101,15 @@ namespace PSTConverterWizard
                                         // The MailBee client is rebuilt only when it has
                                         // disconnected. The new instance exists only in this
                                         // method's parameter.
-                                        if (clientImapTargetX.IsConnected == false)
+                                        if (clientImapTargetMailBee.IsConnected == false)
                                         {
                                             try
                                             {
-                                                clientImapTargetX = new MailBee.ImapMail.Imap();
-                                                bool blConnected = clientImapTargetX.Connect(strLastMigratedUser, intPort_Target);
+                                                clientImapTargetMailBee = new MailBee.ImapMail.Imap();
+                                                bool blConnected = clientImapTargetMailBee.Connect(strHost_Target, intPort_Target);
                                                 if (blConnected)
                                                 {
-                                                    blConnected = clientImapTargetX.Login(strUserId_Target, strPassword_Target);
+                                                    blConnected = clientImapTargetMailBee.Login(strUserId_Target, strPassword_Target);
                                                 }
                                             }
                                             catch
@@ -1228,13 +1228,13 @@ namespace PSTConverterWizard
                                             else
                                             {
                                                 MailBee.ImapMail.FolderCollection tempFolderCollection;
-                                                tempFolderCollection = clientImapTargetX.DownloadFolders(false, null, (folderPath + strFinalClientFolder));
+                                                tempFolderCollection = clientImapTargetMailBee.DownloadFolders(false, null, (folderPath + strFinalClientFolder));
                                                 // Both lookups run when the suffix applies. The
                                                 // second result replaces the first, so the decision
                                                 // to create depends only on the unchanged name.
                                                 if ((chk_FolderNameFix.Checked == true) && (strFolderSuffix.Length > 0))
                                                 {
-                                                    MailBee.ImapMail.Imap processMailBox = clientImapTargetX;
+                                                    MailBee.ImapMail.Imap processMailBox = clientImapTargetMailBee;
                                                     tempFolderCollection = processMailBox.DownloadFolders(false, null, (folderPath + tempStrFolder));
 
                                                     if (tempFolderCollection.Count > 0)
@@ -1250,7 +1250,7 @@ namespace PSTConverterWizard
                                                     {
                                                         folderPath = folderPath.Trim();
                                                         bool blCreateTestFolder;
-                                                        blCreateTestFolder = clientImapTargetX.CreateFolder(folderPath);
+                                                        blCreateTestFolder = clientImapTargetMailBee.CreateFolder(folderPath);
                                                     }
                                                     catch (Exception)
                                                     {
@@ -1368,10 +1368,10 @@ namespace PSTConverterWizard
                                             else
                                             {
                                                 MailBee.ImapMail.FolderCollection tempFolderCollection;
-                                                tempFolderCollection = clientImapTargetX.DownloadFolders(false, null, (folderPath + strFinalClientFolder));
+                                                tempFolderCollection = clientImapTargetMailBee.DownloadFolders(false, null, (folderPath + strFinalClientFolder));
                                                 if ((chk_FolderNameFix.Checked == true) && (strFolderSuffix.Length > 0))
                                                 {
-                                                    MailBee.ImapMail.Imap processMailBox = clientImapTargetX;
+                                                    MailBee.ImapMail.Imap processMailBox = clientImapTargetMailBee;
                                                     tempFolderCollection = processMailBox.DownloadFolders(false, null, (folderPath + tempStrFolder));
                                                     if (tempFolderCollection.Count > 0)
                                                     {
@@ -1385,7 +1385,7 @@ namespace PSTConverterWizard
                                                     try
                                                     {
                                                         folderPath = folderPath.Trim();
-                                                        clientImapTargetX.CreateFolder(folderPath);
+                                                        clientImapTargetMailBee.CreateFolder(folderPath);
                                                     }
                                                     catch (Exception exp)
                                                     {
@@ -1398,7 +1398,7 @@ namespace PSTConverterWizard
                                                             try
                                                             {
                                                                 folderPath = folderPath.Trim();
-                                                                bool blCreateTestFolder = clientImapTargetX.CreateFolder(folderPath);
+                                                                bool blCreateTestFolder = clientImapTargetMailBee.CreateFolder(folderPath);
                                                             }
                                                             catch
                                                             {
@@ -1439,7 +1439,7 @@ namespace PSTConverterWizard
 
                         string strMessageFullPath = tempFilename;
 
-                        long intMboxDataFilename = 0;
+                        long lngFileSize = 0;
                         // PST split checks happen every 100 messages. This threshold grows by 100
                         // after each check.
                         int monitorMessageSize = 100;
@@ -1485,8 +1485,8 @@ namespace PSTConverterWizard
                                             }
                                             mapiMessage.Attachments[forCounter_Attachments].Save(tempAttachmentFilename_Local);
 
-                                            intMboxDataFilename = new System.IO.FileInfo(tempAttachmentFilename_Local).Length;
-                                            if (intMboxDataFilename < 100)
+                                            lngFileSize = new System.IO.FileInfo(tempAttachmentFilename_Local).Length;
+                                            if (lngFileSize < 100)
                                             {
                                                 blMessageAttachmentAdded = true;
 
@@ -3060,7 +3060,7 @@ namespace PSTConverterWizard
                                         message.Save(tempFilename_Write, Aspose.Email.SaveOptions.DefaultEml);
                                         if (System.IO.File.Exists(tempFilename_Write))
                                         {
-                                            intMboxDataFilename = new FileInfo(tempFilename_Write).Length;
+                                            lngFileSize = new FileInfo(tempFilename_Write).Length;
                                             string strRealFilename = string.Empty;
                                             int intTempPos = strTreePath.LastIndexOf('\\');
                                             if (intTempPos != -1)
@@ -3078,7 +3078,7 @@ namespace PSTConverterWizard
                                             // example "5_Hello_Inbox_-2048.sieve". The "_-" marker
                                             // is what the "_-_-" test earlier in this method looks
                                             // for.
-                                            tempFilename_Value = folderPath + "\\" + intFolderMonitor.ToString() + "_" + strFileName + "_" + strRealFilename + "_-" + intMboxDataFilename.ToString() + ".sieve";
+                                            tempFilename_Value = folderPath + "\\" + intFolderMonitor.ToString() + "_" + strFileName + "_" + strRealFilename + "_-" + lngFileSize.ToString() + ".sieve";
 
                                             if (System.IO.File.Exists(tempFilename_Value) == true)
                                             {
@@ -3086,7 +3086,7 @@ namespace PSTConverterWizard
                                                 // This fallback rebuilds the same name as before, so
                                                 // a collision is not resolved here. Copy with
                                                 // overwrite then replaces the existing file.
-                                                tempFilename_Value = folderPath + "\\" + intFolderMonitor.ToString() + "_" + strFileName + "_" + strRealFilename + "_-" + intMboxDataFilename.ToString() + ".sieve";
+                                                tempFilename_Value = folderPath + "\\" + intFolderMonitor.ToString() + "_" + strFileName + "_" + strRealFilename + "_-" + lngFileSize.ToString() + ".sieve";
                                             }
 
                                             try
@@ -3103,7 +3103,7 @@ namespace PSTConverterWizard
                                             }
                                             else
                                             {
-                                                tempFilename_Value = folderPath + "\\" + intFolderMonitor.ToString() + "_-" + intMboxDataFilename.ToString() + ".sieve";
+                                                tempFilename_Value = folderPath + "\\" + intFolderMonitor.ToString() + "_-" + lngFileSize.ToString() + ".sieve";
                                             }
 
                                             // The copy is allowed to overwrite, unlike most other
@@ -3469,7 +3469,7 @@ namespace PSTConverterWizard
 
                                                         try
                                                         {
-                                                            bool bTemp = clientImapTargetChilkat.Connect(strLastMigratedUser);
+                                                            bool bTemp = clientImapTargetChilkat.Connect(strHost_Target);
                                                             bool blConnected = true;
                                                             if (bTemp)
                                                             {
@@ -3552,7 +3552,7 @@ namespace PSTConverterWizard
                                                             // On Retry a new Aspose client is built and the
                                                             // target folder is selected again before the next
                                                             // attempt.
-                                                            clientImapTarget = new Aspose.Email.Clients.Imap.ImapClient(strLastMigratedUser, intPort_Target, strUserId_Target, strPassword_Target);
+                                                            clientImapTarget = new Aspose.Email.Clients.Imap.ImapClient(strHost_Target, intPort_Target, strUserId_Target, strPassword_Target);
                                                             clientImapTarget.SecurityOptions = Aspose.Email.Clients.SecurityOptions.Auto;
                                                         }
                                                         catch
@@ -3603,7 +3603,7 @@ namespace PSTConverterWizard
                                                         MailBee.Mime.MailMessage mailBeeMessage = new MailBee.Mime.MailMessage();
                                                         if (mailBeeMessage.LoadMessage(strUploadFilename))
                                                         {
-                                                            blUploaded = clientImapTargetX.UploadMessage(mailBeeMessage, folderPath, MailBee.ImapMail.MessageFlagSet.SystemFlagsToString(MailBee.ImapMail.SystemMessageFlags.Seen), mailBeeMessage.Date);
+                                                            blUploaded = clientImapTargetMailBee.UploadMessage(mailBeeMessage, folderPath, MailBee.ImapMail.MessageFlagSet.SystemFlagsToString(MailBee.ImapMail.SystemMessageFlags.Seen), mailBeeMessage.Date);
                                                         }
                                                     }
 
@@ -3658,23 +3658,23 @@ namespace PSTConverterWizard
 
                                                         try
                                                         {
-                                                            if (clientImapTargetX.IsConnected == false)
+                                                            if (clientImapTargetMailBee.IsConnected == false)
                                                             {
-                                                                clientImapTargetX = new MailBee.ImapMail.Imap();
-                                                                if (clientImapTargetX.Connect(strLastMigratedUser, intPort_Target))
+                                                                clientImapTargetMailBee = new MailBee.ImapMail.Imap();
+                                                                if (clientImapTargetMailBee.Connect(strHost_Target, intPort_Target))
                                                                 {
-                                                                    if (clientImapTargetX.Login(strUserId_Target, strPassword_Target))
+                                                                    if (clientImapTargetMailBee.Login(strUserId_Target, strPassword_Target))
                                                                     {
-                                                                        clientImapTargetX.SelectFolder(folderPath);
+                                                                        clientImapTargetMailBee.SelectFolder(folderPath);
                                                                         try
                                                                         {
                                                                             if (blEnableLog == true)
                                                                             {
-                                                                                clientImapTargetX.Log.Enabled = true;
-                                                                                clientImapTargetX.Log.Filename = strInstallationPath + "\\MailBeeLog.txt";
+                                                                                clientImapTargetMailBee.Log.Enabled = true;
+                                                                                clientImapTargetMailBee.Log.Filename = strInstallationPath + "\\MailBeeLog.txt";
                                                                                 // The MailBee log is capped at 5242880 bytes (5 ×
                                                                                 // 1024 × 1024).
-                                                                                clientImapTargetX.Log.MaxSize = 5242880;
+                                                                                clientImapTargetMailBee.Log.MaxSize = 5242880;
                                                                             }
                                                                         }
                                                                         catch
@@ -3707,7 +3707,7 @@ namespace PSTConverterWizard
                                                     {
                                                         try
                                                         {
-                                                            clientImapTargetX.Disconnect();
+                                                            clientImapTargetMailBee.Disconnect();
                                                         }
                                                         catch
                                                         {
@@ -3715,19 +3715,19 @@ namespace PSTConverterWizard
 
                                                         try
                                                         {
-                                                            clientImapTargetX = new MailBee.ImapMail.Imap();
-                                                            if (clientImapTargetX.Connect(strLastMigratedUser, intPort_Target))
+                                                            clientImapTargetMailBee = new MailBee.ImapMail.Imap();
+                                                            if (clientImapTargetMailBee.Connect(strHost_Target, intPort_Target))
                                                             {
-                                                                if (clientImapTargetX.Login(strUserId_Target, strPassword_Target))
+                                                                if (clientImapTargetMailBee.Login(strUserId_Target, strPassword_Target))
                                                                 {
-                                                                    clientImapTargetX.SelectFolder(folderPath);
+                                                                    clientImapTargetMailBee.SelectFolder(folderPath);
                                                                     try
                                                                     {
                                                                         if (blEnableLog == true)
                                                                         {
-                                                                            clientImapTargetX.Log.Enabled = true;
-                                                                            clientImapTargetX.Log.Filename = strInstallationPath + "\\MailBeeLog.txt";
-                                                                            clientImapTargetX.Log.MaxSize = 5242880;
+                                                                            clientImapTargetMailBee.Log.Enabled = true;
+                                                                            clientImapTargetMailBee.Log.Filename = strInstallationPath + "\\MailBeeLog.txt";
+                                                                            clientImapTargetMailBee.Log.MaxSize = 5242880;
                                                                         }
                                                                     }
                                                                     catch
@@ -3747,21 +3747,21 @@ namespace PSTConverterWizard
                                                         // this one.
                                                         try
                                                         {
-                                                            if (clientImapTargetX.IsConnected == false)
+                                                            if (clientImapTargetMailBee.IsConnected == false)
                                                             {
-                                                                clientImapTargetX = new MailBee.ImapMail.Imap();
-                                                                if (clientImapTargetX.Connect(strLastMigratedUser, intPort_Target))
+                                                                clientImapTargetMailBee = new MailBee.ImapMail.Imap();
+                                                                if (clientImapTargetMailBee.Connect(strHost_Target, intPort_Target))
                                                                 {
-                                                                    if (clientImapTargetX.Login(strUserId_Target, strPassword_Target))
+                                                                    if (clientImapTargetMailBee.Login(strUserId_Target, strPassword_Target))
                                                                     {
-                                                                        bool blSelected = clientImapTargetX.SelectFolder(folderPath);
+                                                                        bool blSelected = clientImapTargetMailBee.SelectFolder(folderPath);
                                                                         try
                                                                         {
                                                                             if (blEnableLog == true)
                                                                             {
-                                                                                clientImapTargetX.Log.Enabled = true;
-                                                                                clientImapTargetX.Log.Filename = strInstallationPath + "\\MailBeeLog.txt";
-                                                                                clientImapTargetX.Log.MaxSize = 5242880;
+                                                                                clientImapTargetMailBee.Log.Enabled = true;
+                                                                                clientImapTargetMailBee.Log.Filename = strInstallationPath + "\\MailBeeLog.txt";
+                                                                                clientImapTargetMailBee.Log.MaxSize = 5242880;
                                                                             }
                                                                         }
                                                                         catch
@@ -4028,10 +4028,10 @@ namespace PSTConverterWizard
 
                                     if ((tempLineReadData.IndexOf("From ") == 0) || (tempLineReadData.IndexOf("From-") == 0))
                                     {
-                                        intMboxDataFilename = 0;
+                                        lngFileSize = 0;
                                         try
                                         {
-                                            intMboxDataFilename = new FileInfo(tempMessageFilename).Length;
+                                            lngFileSize = new FileInfo(tempMessageFilename).Length;
                                         }
                                         catch
                                         {
@@ -4040,7 +4040,7 @@ namespace PSTConverterWizard
                                         // A separator only ends a message when the temporary file
                                         // already holds data. The first separator after a flush is
                                         // only buffered.
-                                        if (intMboxDataFilename > 0)
+                                        if (lngFileSize > 0)
                                         {
                                             try
                                             {

@@ -43,7 +43,7 @@ namespace PSTConverterWizard
         private int uploadProtocol;
         private int intImapAccountType;
         private int intImapLibrary;
-        private string strLastMigratedUser;
+        private string strHost_Target;
         private int intPort_Target;
         private string strUserId_Target;
         private string strPassword_Target;
@@ -107,7 +107,7 @@ namespace PSTConverterWizard
 
                 strSoftwareTitle = setting("SoftwareTitle");
                 strmsgTitle = setting("MessageTitle");
-                strLastMigratedUser = setting("ImapHost");
+                strHost_Target = setting("ImapHost");
                 intPort_Target = int.Parse(setting("ImapPort"));
                 strUserId_Target = setting("ImapUser");
                 strPassword_Target = setting("ImapPassword");

@@ -64,12 +64,12 @@ namespace PSTConverterWizard
 
             TreeNode FolderNode;
 
-            FolderNode = new TreeNode(txtAccessToken.Text, 2, 2);
-            FolderNode.Tag = txtAccessToken.Text;
+            FolderNode = new TreeNode(txtDestinationAccount.Text, 2, 2);
+            FolderNode.Tag = txtDestinationAccount.Text;
 
             TreeNode tn = FolderNode;
 
-            tn.Text = (txtAccessToken.Text);
+            tn.Text = (txtDestinationAccount.Text);
             TreeNode adMnDummy = tn.Nodes.Add("Dummy");
 
             int index = GoogleNode.Nodes.Add(tn);
@@ -196,7 +196,7 @@ namespace PSTConverterWizard
             base.Dispose(disposing);
         }
 
-        private void Txtboss_TextChanged(object sender, EventArgs e)
+        private void TxtDestinationAccount_TextChanged(object sender, EventArgs e)
         {
         }
 

@@ -90,7 +90,7 @@ namespace PSTConverterWizard.Tests
             string log = Path.Combine(Path.GetDirectoryName(typeof(MainWindow).Assembly.Location), "PSTConverterWizard.log");
             Wizard.WithSettings(new Dictionary<string, string> { { "ImapLibrary", library } }, () =>
             {
-                using (Wizard wizard = Upload(TwoMailboxes(), window => Set(window, "txtAccessToken", "Migrated")))
+                using (Wizard wizard = Upload(TwoMailboxes(), window => Set(window, "txtDestinationAccount", "Migrated")))
                 {
                     Assert.Equal("2511826750Migrated", wizard.Boxes.Single());
                     Assert.True(SpinWait.SpinUntil(() => wizard.Window.IsDisposed || !wizard.Window.Visible, TimeSpan.FromSeconds(30)), "the window stayed open");
@@ -113,7 +113,7 @@ namespace PSTConverterWizard.Tests
             }
             using (Wizard wizard = Upload(Samples.MboxSource(), window =>
             {
-                Set(window, "txtAccessToken", "OldTop");
+                Set(window, "txtDestinationAccount", "OldTop");
                 ((CheckBox)window.Controls.Find("chk_DeleteTargetFolder", true).Single()).Checked = true;
             }))
             {
@@ -132,7 +132,7 @@ namespace PSTConverterWizard.Tests
             Samples.WriteMbox(Path.Combine(source, "Old*Mail 2020!x"), new[] { Samples.Message("Archived", "archived body", new DateTime(2020, 2, 2)) });
             using (Wizard wizard = Upload(source, window =>
             {
-                Set(window, "txtAccessToken", "team/shared");
+                Set(window, "txtDestinationAccount", "team/shared");
                 ((CheckBox)window.Controls.Find("chk_SchemaValidate", true).Single()).Checked = true;
             }))
             {
@@ -147,7 +147,7 @@ namespace PSTConverterWizard.Tests
             EmptyServer();
             Wizard.WithSettings(new Dictionary<string, string> { { "ImapPassword", "wrong" } }, () =>
             {
-                using (Wizard wizard = Upload(Samples.MboxSource(), window => Set(window, "txtAccessToken", "Refused"),
+                using (Wizard wizard = Upload(Samples.MboxSource(), window => Set(window, "txtDestinationAccount", "Refused"),
                     text => text == cls_Connection.strMessage_RetryAbort ? "Abort" : "OK"))
                 {
                     Assert.Equal(new[] { cls_Connection.strMessage_RetryAbort, "2511826750Refused" }, wizard.Boxes);
