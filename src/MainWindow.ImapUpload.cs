@@ -75,7 +75,7 @@ namespace PSTConverterWizard
                                 // not exist, or a server error, is ignored and the copy continues.
                                 if (chk_DeleteTargetFolder.Checked)
                                 {
-                                    bool isFolderDeleted = chilkatImap.DeleteMailbox(txtDestinationAccount.Text.ToString());
+                                    bool isFolderDeleted = chilkatImap.DeleteMailbox(txtDestinationAccount.Text);
                                 }
                             }
                             catch { }
@@ -97,7 +97,7 @@ namespace PSTConverterWizard
                         try
                         {
                             if (chk_DeleteTargetFolder.Checked)
-                                asposeImapClient.DeleteFolder(txtDestinationAccount.Text.ToString());
+                                asposeImapClient.DeleteFolder(txtDestinationAccount.Text);
                         }
                         catch { }
                     }
@@ -118,7 +118,7 @@ namespace PSTConverterWizard
                                     // The delete result is not checked, and this call is outside a
                                     // try. A throw here goes to the outer catch and closes the
                                     // application.
-                                    var use = mailBeeImap.DeleteFolder(txtDestinationAccount.Text.ToString());
+                                    var use = mailBeeImap.DeleteFolder(txtDestinationAccount.Text);
                                 }
 
                                 //// debug
@@ -145,7 +145,7 @@ namespace PSTConverterWizard
                 {
                     try
                     {
-                        var strExportingUserName = txtDestinationAccount.Text.ToString();
+                        var strExportingUserName = txtDestinationAccount.Text;
                         string strParentFolder = string.Empty;
 
                         // When the target folder was deleted first, the user-name prefix is
@@ -165,7 +165,7 @@ namespace PSTConverterWizard
                         // path relative to strSourceDirectory. Every file in srcMboxFiles must
                         // start with that directory plus one character. A shorter path throws, and
                         // the catch below then closes the whole application, not just this file.
-                        string strTemp = srcMboxFiles[counter].ToString().Substring(strTempLen + 1);
+                        string strTemp = srcMboxFiles[counter].Substring(strTempLen + 1);
 
                         // Only paths longer than 4 characters are tested, so Substring never gets
                         // a negative start. Only the final four characters are removed.
@@ -179,16 +179,16 @@ namespace PSTConverterWizard
                         // Falls back to the file's own path when strSourceDirectory has no
                         // backslash. If neither has one, the hierarchy is not built and
                         // strParentFolder stays empty.
-                        int indexOfSeparator = strSourceDirectory.ToString().LastIndexOf('\\');
+                        int indexOfSeparator = strSourceDirectory.LastIndexOf('\\');
                         if (indexOfSeparator == -1)
-                            indexOfSeparator = srcMboxFiles[counter].ToString().LastIndexOf('\\');
+                            indexOfSeparator = srcMboxFiles[counter].LastIndexOf('\\');
 
                         if (indexOfSeparator != -1)
                         {
-                            int index = srcMboxFiles[counter].ToString().LastIndexOf('\\');
+                            int index = srcMboxFiles[counter].LastIndexOf('\\');
                             if (index != -1)
                             {
-                                var strSourceSubFolder = srcMboxFiles[counter].ToString().Substring(index + 1);
+                                var strSourceSubFolder = srcMboxFiles[counter].Substring(index + 1);
                                 var strToBeAppended = strSourceSubFolder;
 
                                 /////support for 40 charaters in labels
@@ -258,10 +258,10 @@ namespace PSTConverterWizard
                                 // copy. ReadFolderStructure is handed the same Chilkat client as
                                 // an argument.
                                 chilkatImap_Target = chilkatImap;
-                                strCurrentUploadFile = srcMboxFiles[counter].ToString();
+                                strCurrentUploadFile = srcMboxFiles[counter];
                                 /////read folders recursively and transfer mails to IMAP
                                 int intImportingType = 21;		//  To IMAP account
-                                ReadFolderStructure(intImportingType, null, strExportingFolderName, srcMboxFiles[counter].ToString()
+                                ReadFolderStructure(intImportingType, null, strExportingFolderName, srcMboxFiles[counter]
                                     , string.Empty, office365Folder_Target, null, chilkatImap, null);
                             }
                             else
@@ -297,7 +297,7 @@ namespace PSTConverterWizard
                         }
                         else
                         {
-                            strCurrentUploadFile = srcMboxFiles[counter].ToString();
+                            strCurrentUploadFile = srcMboxFiles[counter];
                             /////read folders recursively and transfer mails to IMAP
                             int intImportingType = 21;			//// To IMAP account
 
@@ -305,7 +305,7 @@ namespace PSTConverterWizard
                             // is connected, depending on the flag tested above.
                             ReadFolderStructure(intImportingType, null,
                                 strExportingFolderName,
-                                srcMboxFiles[counter].ToString(),
+                                srcMboxFiles[counter],
                                 string.Empty, office365Folder_Target, asposeImapClient,
                                 null, mailBeeImap);
                         }

@@ -26,7 +26,7 @@ namespace PSTConverterWizard
             try    // Loops Through All Subfolders of Mbox...
             {
                 string tempInput;
-                tempInput = strTreePath.ToString();
+                tempInput = strTreePath;
 
                 // Throws if the path does not exist. The outer catch then ends the call without
                 // processing anything.
@@ -1859,14 +1859,14 @@ namespace PSTConverterWizard
                                                 }
                                                 try
                                                 {
-                                                    if (message.Subject.ToString().Length > 0)
-                                                        tempHTMLString = tempHTMLString + "Subject: " + message.Subject.ToString() + "<br>";
+                                                    if (message.Subject.Length > 0)
+                                                        tempHTMLString = tempHTMLString + "Subject: " + message.Subject + "<br>";
                                                 }
                                                 catch
                                                 {
                                                 }
                                                 if (strAttachments.Length > 0)
-                                                    tempHTMLString = tempHTMLString + "Attachments: " + strAttachments.ToString() + "<br>";
+                                                    tempHTMLString = tempHTMLString + "Attachments: " + strAttachments + "<br>";
                                                 tempHTMLString = tempHTMLString + "\r\n";
                                                 // The header block goes in front of the saved HTML.
                                                 // The opening div is never closed.
@@ -2030,14 +2030,14 @@ namespace PSTConverterWizard
                                             }
                                             try
                                             {
-                                                if (message.Subject.ToString().Length > 0)
-                                                    tempHTMLString = tempHTMLString + "Subject: " + message.Subject.ToString() + "<br>";
+                                                if (message.Subject.Length > 0)
+                                                    tempHTMLString = tempHTMLString + "Subject: " + message.Subject + "<br>";
                                             }
                                             catch
                                             {
                                             }
                                             if (strAttachments.Length > 0)
-                                                tempHTMLString = tempHTMLString + "Attachments: " + strAttachments.ToString() + "<br>";
+                                                tempHTMLString = tempHTMLString + "Attachments: " + strAttachments + "<br>";
                                             tempHTMLString = tempHTMLString + "\r\n";
                                             tempHTMLString = tempHTMLString + System.Text.Encoding.UTF8.GetString(bytes);
                                             tempHTMLString = tempHTMLString + "<br>";
@@ -2359,14 +2359,14 @@ namespace PSTConverterWizard
                                             }
                                             try
                                             {
-                                                if (message.Subject.ToString().Length > 0)
-                                                    tempHTMLString = tempHTMLString + "Subject: " + message.Subject.ToString() + "<br>";
+                                                if (message.Subject.Length > 0)
+                                                    tempHTMLString = tempHTMLString + "Subject: " + message.Subject + "<br>";
                                             }
                                             catch
                                             {
                                             }
                                             if (strAttachments.Length > 0)
-                                                tempHTMLString = tempHTMLString + "Attachments: " + strAttachments.ToString() + "<br>";
+                                                tempHTMLString = tempHTMLString + "Attachments: " + strAttachments + "<br>";
                                             tempHTMLString = tempHTMLString + "\r\n";
                                             tempHTMLString = tempHTMLString + System.Text.Encoding.UTF8.GetString(bytes);
                                             tempHTMLString = tempHTMLString + "<br>";
@@ -2531,14 +2531,14 @@ namespace PSTConverterWizard
                                             }
                                             try
                                             {
-                                                if (message.Subject.ToString().Length > 0)
-                                                    tempHTMLString = tempHTMLString + "Subject: " + message.Subject.ToString() + "<br>";
+                                                if (message.Subject.Length > 0)
+                                                    tempHTMLString = tempHTMLString + "Subject: " + message.Subject + "<br>";
                                             }
                                             catch
                                             {
                                             }
                                             if (strAttachments.Length > 0)
-                                                tempHTMLString = tempHTMLString + "Attachments: " + strAttachments.ToString() + "<br>";
+                                                tempHTMLString = tempHTMLString + "Attachments: " + strAttachments + "<br>";
                                             tempHTMLString = tempHTMLString + "\r\n";
                                             tempHTMLString = tempHTMLString + System.Text.Encoding.UTF8.GetString(bytes);
                                             tempHTMLString = tempHTMLString + "<br>";
@@ -2710,14 +2710,14 @@ namespace PSTConverterWizard
                                             }
                                             try
                                             {
-                                                if (message.Subject.ToString().Length > 0)
-                                                    tempHTMLString = tempHTMLString + "Subject: " + message.Subject.ToString() + "<br>";
+                                                if (message.Subject.Length > 0)
+                                                    tempHTMLString = tempHTMLString + "Subject: " + message.Subject + "<br>";
                                             }
                                             catch
                                             {
                                             }
                                             if (strAttachments.Length > 0)
-                                                tempHTMLString = tempHTMLString + "Attachments: " + strAttachments.ToString() + "<br>";
+                                                tempHTMLString = tempHTMLString + "Attachments: " + strAttachments + "<br>";
                                             tempHTMLString = tempHTMLString + "\r\n";
                                             tempHTMLString = tempHTMLString + System.Text.Encoding.UTF8.GetString(bytes);
                                             tempHTMLString = tempHTMLString + "<br>";
@@ -3066,9 +3066,9 @@ namespace PSTConverterWizard
                                             if (intTempPos != -1)
                                             {
                                                 strRealFilename = strTreePath.Substring(intTempPos + 1);
-                                                intTempPos = strRealFilename.ToString().LastIndexOf('.');
+                                                intTempPos = strRealFilename.LastIndexOf('.');
                                                 if (intTempPos != -1)
-                                                    strRealFilename = strRealFilename.ToString().Substring(0, intTempPos);
+                                                    strRealFilename = strRealFilename.Substring(0, intTempPos);
                                             }
                                             string strFileName = string.Empty;
                                             string tempFilename_Value = string.Empty;
@@ -3333,14 +3333,14 @@ namespace PSTConverterWizard
                                             }
                                             try
                                             {
-                                                if (loadedMessage.Subject.ToString().Length > 0)
-                                                    tempHTMLString = tempHTMLString + "Subject: " + loadedMessage.Subject.ToString() + "<br>";
+                                                if (loadedMessage.Subject.Length > 0)
+                                                    tempHTMLString = tempHTMLString + "Subject: " + loadedMessage.Subject + "<br>";
                                             }
                                             catch
                                             {
                                             }
                                             if (strAttachments.Length > 0)
-                                                tempHTMLString = tempHTMLString + "Attachments: " + strAttachments.ToString() + "<br>";
+                                                tempHTMLString = tempHTMLString + "Attachments: " + strAttachments + "<br>";
                                             tempHTMLString = tempHTMLString + "\r\n";
                                             tempHTMLString = tempHTMLString + System.Text.Encoding.UTF8.GetString(bytes);
                                             tempHTMLString = tempHTMLString + "<br>";
