@@ -75,7 +75,7 @@ namespace PSTConverterWizard
                                 // not exist, or a server error, is ignored and the copy continues.
                                 if (chk_DeleteTargetFolder.Checked)
                                 {
-                                    bool isFolderDeleted = chilkatImap.DeleteMailbox(txtDestinationAccount.Text);
+                                    chilkatImap.DeleteMailbox(txtDestinationAccount.Text);
                                 }
                             }
                             catch { }
@@ -118,7 +118,7 @@ namespace PSTConverterWizard
                                     // The delete result is not checked, and this call is outside a
                                     // try. A throw here goes to the outer catch and closes the
                                     // application.
-                                    var use = mailBeeImap.DeleteFolder(txtDestinationAccount.Text);
+                                    mailBeeImap.DeleteFolder(txtDestinationAccount.Text);
                                 }
 
                                 //// debug
@@ -284,8 +284,7 @@ namespace PSTConverterWizard
 
                                 else if ((uploadProtocol == 29) || (uploadProtocol == 30) || (uploadProtocol == 27))
                                 {
-                                    DialogResult result;
-                                    result = MessageBox.Show(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(24372), strSoftwareTitle, buttons, MessageBoxIcon.Warning);
+                                    MessageBox.Show(A.c558d8292d86b6fda60e00ce44f3eb495.c2eedb568a0455d5468aea9a861f85119(24372), strSoftwareTitle, buttons, MessageBoxIcon.Warning);
                                 }
                                 ////////////Kill the current application
 
@@ -315,7 +314,7 @@ namespace PSTConverterWizard
                     {
                         // Any exception on a single file aborts all the remaining files and closes
                         // the application.
-                        DialogResult msgResult = System.Windows.Forms.MessageBox.Show(exep.Message);
+                        System.Windows.Forms.MessageBox.Show(exep.Message);
                         KillEntireApplication(); return;
                     }
                 }
@@ -327,7 +326,7 @@ namespace PSTConverterWizard
                     {
                         // Disconnect errors are ignored, so the result is still reported even if
                         // the session is already closed.
-                        bool exTemp = chilkatImap.Disconnect();
+                        chilkatImap.Disconnect();
                     }
                     catch { }
                 }
@@ -341,7 +340,7 @@ namespace PSTConverterWizard
                             asposeImapClient.Dispose();
                         else
                         {
-                            bool d = mailBeeImap.Disconnect();
+                            mailBeeImap.Disconnect();
                         }
                     }
                     catch { }
@@ -446,7 +445,7 @@ namespace PSTConverterWizard
             {
                 // Any failure outside the per-file loop, such as in setup, delete or reporting,
                 // ends here and closes the application.
-                DialogResult msgResult = System.Windows.Forms.MessageBox.Show(exep.Message);
+                System.Windows.Forms.MessageBox.Show(exep.Message);
                 KillEntireApplication();
             }
         }

@@ -227,7 +227,7 @@ namespace PSTConverterWizard
                                 // error is shown, and the whole walk ends, not just this file.
                                 blSoftwareRegistered = true;
 
-                                DialogResult dr = TopMostMessageBox.Show(e.Message, strSoftwareTitle);
+                                TopMostMessageBox.Show(e.Message, strSoftwareTitle);
                                 return;
                             }
 
@@ -618,7 +618,7 @@ namespace PSTConverterWizard
                                                                     // comparison. Whether Remove finds an equal item
                                                                     // depends on how Aspose compares attachments. The
                                                                     // result is not checked.
-                                                                    bool blStatus_Removed = mailMessage.Attachments.Remove(tempAttachment);
+                                                                    mailMessage.Attachments.Remove(tempAttachment);
                                                                     Aspose.Email.LinkedResource res = new Aspose.Email.LinkedResource(strMessageAttachment_Override);
                                                                     res.ContentId = tempAttachmentFilename;
                                                                     mailMessage.LinkedResources.Add(res);
@@ -682,13 +682,12 @@ namespace PSTConverterWizard
 
                                         try
                                         {
-                                            string tempFolderName = strFolderName;
                                             // A number after the last space is removed. For
                                             // example, "Sent Items 12" becomes "Sent Items". A
                                             // segment with no space makes Substring(0, -1) throw,
                                             // and the catch leaves the name unchanged.
                                             if (int.TryParse(strFolderName.Substring(strFolderName.LastIndexOf(" ") + 1), out _))
-                                                strFolderName = tempFolderName.Substring(0, strFolderName.LastIndexOf(" "));
+                                                strFolderName = strFolderName.Substring(0, strFolderName.LastIndexOf(" "));
                                         }
                                         catch
                                         {
@@ -700,12 +699,10 @@ namespace PSTConverterWizard
                                         {
                                             // The ref call can change strFolderName. Its return
                                             // value, when not empty, replaces the name used on the
-                                            // server, while tempStrFolder keeps the name as it was
-                                            // after the call.
+                                            // server.
                                             strFolderSuffix = funGetStringAfterBlackList(ref strFolderName);
                                         }
 
-                                        string tempStrFolder = strFolderName;
                                         if (strFolderSuffix.Length > 0)
                                         {
                                             strFolderName = strFolderSuffix;
@@ -717,8 +714,7 @@ namespace PSTConverterWizard
                                         {
                                             if (strFolderName.IndexOf("/", 0) != -1)
                                             {
-                                                string strFolderName_Local = strFolderName.Replace("/", "_");
-                                                strFolderName = strFolderName_Local;
+                                                strFolderName = strFolderName.Replace("/", "_");
                                             }
                                         }
                                         string strFinalClientFolder = string.Empty;
@@ -902,7 +898,6 @@ namespace PSTConverterWizard
                                             strFolderSuffix = funGetStringAfterBlackList(ref strFolderName);
                                         }
 
-                                        string tempStrFolder = strFolderName;
                                         if (strFolderSuffix.Length > 0)
                                         {
                                             strFolderName = strFolderSuffix;
@@ -1040,8 +1035,7 @@ namespace PSTConverterWizard
                                                                 {
                                                                     try
                                                                     {
-                                                                        bool blTemp;
-                                                                        blTemp = clientImapTargetChilkat.Disconnect();
+                                                                        clientImapTargetChilkat.Disconnect();
                                                                     }
                                                                     catch
                                                                     {
@@ -1051,10 +1045,9 @@ namespace PSTConverterWizard
                                                                     {
                                                                         bool bTemp;
                                                                         bTemp = clientImapTargetChilkat.Connect(strHost_Target);
-                                                                        bool blConnected = true;
                                                                         if (bTemp)
                                                                         {
-                                                                            blConnected = clientImapTargetChilkat.Login(strUserId_Target, strPassword_Target);
+                                                                            clientImapTargetChilkat.Login(strUserId_Target, strPassword_Target);
                                                                         }
                                                                     }
                                                                     catch
@@ -1131,15 +1124,13 @@ namespace PSTConverterWizard
                                         int intPosTemp = strFolderName.IndexOf('!', 0);
                                         if (intPosTemp != -1)
                                         {
-                                            string tempStrFolderName = strFolderName.Remove(intPosTemp, strFolderName.Length - intPosTemp);
-                                            strFolderName = tempStrFolderName;
+                                            strFolderName = strFolderName.Remove(intPosTemp, strFolderName.Length - intPosTemp);
                                         }
 
                                         try
                                         {
-                                            string tempFolderName = strFolderName;
                                             if (int.TryParse(strFolderName.Substring(strFolderName.LastIndexOf(" ") + 1), out _))
-                                                strFolderName = tempFolderName.Substring(0, strFolderName.LastIndexOf(" "));
+                                                strFolderName = strFolderName.Substring(0, strFolderName.LastIndexOf(" "));
                                         }
                                         catch
                                         {
@@ -1234,8 +1225,7 @@ namespace PSTConverterWizard
                                                 // to create depends only on the unchanged name.
                                                 if ((chk_FolderNameFix.Checked == true) && (strFolderSuffix.Length > 0))
                                                 {
-                                                    MailBee.ImapMail.Imap processMailBox = clientImapTargetMailBee;
-                                                    tempFolderCollection = processMailBox.DownloadFolders(false, null, (folderPath + tempStrFolder));
+                                                    tempFolderCollection = clientImapTargetMailBee.DownloadFolders(false, null, (folderPath + tempStrFolder));
 
                                                     if (tempFolderCollection.Count > 0)
                                                     {
@@ -1249,8 +1239,7 @@ namespace PSTConverterWizard
                                                     try
                                                     {
                                                         folderPath = folderPath.Trim();
-                                                        bool blCreateTestFolder;
-                                                        blCreateTestFolder = clientImapTargetMailBee.CreateFolder(folderPath);
+                                                        clientImapTargetMailBee.CreateFolder(folderPath);
                                                     }
                                                     catch (Exception)
                                                     {
@@ -1273,16 +1262,14 @@ namespace PSTConverterWizard
                                         int intPosTemp = tempFolderPath_TEMP.IndexOf('!', 0);
                                         if (intPosTemp != -1)
                                         {
-                                            string tempStrFolderName = tempFolderPath_TEMP.Remove(intPosTemp, tempFolderPath_TEMP.Length - intPosTemp);
-                                            tempFolderPath_TEMP = tempStrFolderName;
+                                            tempFolderPath_TEMP = tempFolderPath_TEMP.Remove(intPosTemp, tempFolderPath_TEMP.Length - intPosTemp);
                                         }
 
                                         strFolderName = tempFolderPath_TEMP;
                                         try
                                         {
-                                            string tempFolderName = strFolderName;
                                             if (int.TryParse(strFolderName.Substring(strFolderName.LastIndexOf(" ") + 1), out _))
-                                                strFolderName = tempFolderName.Substring(0, strFolderName.LastIndexOf(" "));
+                                                strFolderName = strFolderName.Substring(0, strFolderName.LastIndexOf(" "));
                                         }
                                         catch
                                         {
@@ -1371,8 +1358,7 @@ namespace PSTConverterWizard
                                                 tempFolderCollection = clientImapTargetMailBee.DownloadFolders(false, null, (folderPath + strFinalClientFolder));
                                                 if ((chk_FolderNameFix.Checked == true) && (strFolderSuffix.Length > 0))
                                                 {
-                                                    MailBee.ImapMail.Imap processMailBox = clientImapTargetMailBee;
-                                                    tempFolderCollection = processMailBox.DownloadFolders(false, null, (folderPath + tempStrFolder));
+                                                    tempFolderCollection = clientImapTargetMailBee.DownloadFolders(false, null, (folderPath + tempStrFolder));
                                                     if (tempFolderCollection.Count > 0)
                                                     {
                                                         strFinalClientFolder = tempStrFolder;
@@ -1398,7 +1384,7 @@ namespace PSTConverterWizard
                                                             try
                                                             {
                                                                 folderPath = folderPath.Trim();
-                                                                bool blCreateTestFolder = clientImapTargetMailBee.CreateFolder(folderPath);
+                                                                clientImapTargetMailBee.CreateFolder(folderPath);
                                                             }
                                                             catch
                                                             {
@@ -1606,7 +1592,7 @@ namespace PSTConverterWizard
                                                 monitorMessageSize = monitorMessageSize + 100;
                                             }
 
-                                            string tempMessageId = folderInfo_Write.AddMessage(mapiMessage);
+                                            folderInfo_Write.AddMessage(mapiMessage);
                                             intMessageMigratedCounter++;
                                         }
                                         catch
@@ -1778,7 +1764,7 @@ namespace PSTConverterWizard
                                                         string tempLocalFilename = folderPath + "\\" + "Attachments";
                                                         if (!System.IO.Directory.Exists(tempLocalFilename))
                                                         {
-                                                            System.IO.DirectoryInfo tempDirectoryInfo = System.IO.Directory.CreateDirectory(tempLocalFilename);
+                                                            System.IO.Directory.CreateDirectory(tempLocalFilename);
                                                         }
 
                                                         fileName = funAttachmentFileName(fileName);
@@ -2293,7 +2279,7 @@ namespace PSTConverterWizard
                                                 string tempLocalFilename = folderPath + "\\" + "Attachments";
                                                 if (!System.IO.Directory.Exists(tempLocalFilename))
                                                 {
-                                                    System.IO.DirectoryInfo tempDirectoryInfo = System.IO.Directory.CreateDirectory(tempLocalFilename);
+                                                    System.IO.Directory.CreateDirectory(tempLocalFilename);
                                                 }
 
                                                 string targetFilePath = tempLocalFilename + "\\" + fileName;
@@ -2637,7 +2623,7 @@ namespace PSTConverterWizard
                                                         fileName = attachment.FileName;
                                                     }
 
-                                                    string strModifiedName = funModifyAttachmentName(ref fileName);
+                                                    funModifyAttachmentName(ref fileName);
                                                     fileName = funAttachmentFileName(fileName);
 
                                                     string tempLocalFilename = folderPath + "\\" + "Attachments";
@@ -2753,7 +2739,7 @@ namespace PSTConverterWizard
 
                                             Aspose.Words.Document doc = null;
                                             doc = new Aspose.Words.Document(strHtmlFilename);
-                                            Aspose.Words.Saving.SaveOutputParameters saveOutput = doc.Save(tempFilename_Value_DOC, Aspose.Words.SaveFormat.Doc);
+                                            doc.Save(tempFilename_Value_DOC, Aspose.Words.SaveFormat.Doc);
                                             if (System.IO.File.Exists(strHtmlFilename))
                                             {
                                                 System.IO.File.Delete(strHtmlFilename);
@@ -2848,14 +2834,14 @@ namespace PSTConverterWizard
                                                 {
                                                     Domino.NotesStream notesStream = notesSession.CreateStream();
                                                     Domino.NotesDocument notesDocument = notesDatabase.CreateDocument();
-                                                    Domino.NotesItem itemForm = notesDocument.ReplaceItemValue("Form", "Memo");
+                                                    notesDocument.ReplaceItemValue("Form", "Memo");
                                                     Domino.NotesMIMEEntity mimeEntity = notesDocument.CreateMIMEEntity("Body");
                                                     mimeEntity.CreateHeader("Subject").SetHeaderVal(strSubject);
                                                     Domino.NotesMIMEHeader mimeHeader = mimeEntity.CreateHeader("SendTo");
-                                                    bool blHeaderTo = mimeHeader.SetHeaderVal(message.To.ToString());
-                                                    bool blHeaderFrom = mimeEntity.CreateHeader("From").SetHeaderVal(strFrom);
-                                                    Domino.NotesItem itemDate = notesDocument.ReplaceItemValue("PostedDate", message.Date);
-                                                    bool blStreamOpened = notesStream.Open(strHtmlFilename, "");
+                                                    mimeHeader.SetHeaderVal(message.To.ToString());
+                                                    mimeEntity.CreateHeader("From").SetHeaderVal(strFrom);
+                                                    notesDocument.ReplaceItemValue("PostedDate", message.Date);
+                                                    notesStream.Open(strHtmlFilename, "");
                                                     // The HTML body is streamed into the MIME "Body"
                                                     // part as UTF-8. ConvertMime is turned on after the
                                                     // content is set.
@@ -2871,14 +2857,14 @@ namespace PSTConverterWizard
                                                             // tempFilename, embedded in the "Attachments" rich
                                                             // text item, and then deleted.
                                                             attachment.Save(strTempEmailPath + strAttachmentName);
-                                                            Domino.NotesEmbeddedObject embeddedObject = richTextItem.EmbedObject(Domino.EMBED_TYPE.EMBED_ATTACHMENT, "", strTempEmailPath + strAttachmentName, "Attachments");
+                                                            richTextItem.EmbedObject(Domino.EMBED_TYPE.EMBED_ATTACHMENT, "", strTempEmailPath + strAttachmentName, "Attachments");
                                                             System.IO.File.Delete(strTempEmailPath + strAttachmentName);
                                                         }
                                                         catch
                                                         {
                                                         }
                                                     }
-                                                    bool blSaved = notesDocument.Save(true, true, false);
+                                                    notesDocument.Save(true, true, false);
                                                     // The document is placed in the Notes folder named
                                                     // by strCurrentFolder, creating the folder if it is
                                                     // missing.
@@ -3270,7 +3256,7 @@ namespace PSTConverterWizard
                                                 string tempLocalFilename = folderPath + "\\" + "Attachments";
                                                 if (!System.IO.Directory.Exists(tempLocalFilename))
                                                 {
-                                                    System.IO.DirectoryInfo tempDirectoryInfo = System.IO.Directory.CreateDirectory(tempLocalFilename);
+                                                    System.IO.Directory.CreateDirectory(tempLocalFilename);
                                                 }
 
                                                 string targetFilePath = tempLocalFilename + "\\" + fileName;
@@ -3376,7 +3362,7 @@ namespace PSTConverterWizard
                                             }
 
                                             Aspose.Words.Document doc = new Aspose.Words.Document(strHtmlFilename);
-                                            Aspose.Words.Saving.SaveOutputParameters saveOutput = doc.Save(tempFilename_Value_TXT, Aspose.Words.SaveFormat.Text);
+                                            doc.Save(tempFilename_Value_TXT, Aspose.Words.SaveFormat.Text);
                                             if (System.IO.File.Exists(strHtmlFilename))
                                             {
                                                 System.IO.File.Delete(strHtmlFilename);
@@ -3461,7 +3447,7 @@ namespace PSTConverterWizard
                                                     {
                                                         try
                                                         {
-                                                            bool blTemp = clientImapTargetChilkat.Disconnect();
+                                                            clientImapTargetChilkat.Disconnect();
                                                         }
                                                         catch
                                                         {
@@ -3470,10 +3456,9 @@ namespace PSTConverterWizard
                                                         try
                                                         {
                                                             bool bTemp = clientImapTargetChilkat.Connect(strHost_Target);
-                                                            bool blConnected = true;
                                                             if (bTemp)
                                                             {
-                                                                blConnected = clientImapTargetChilkat.Login(strUserId_Target, strPassword_Target);
+                                                                clientImapTargetChilkat.Login(strUserId_Target, strPassword_Target);
                                                             }
                                                         }
                                                         catch
@@ -3518,7 +3503,7 @@ namespace PSTConverterWizard
                                                 {
                                                     if (blSizeSupported == true)
                                                     {
-                                                        string tempMessageId = clientImapTarget.AppendMessage(folderPath, message);
+                                                        clientImapTarget.AppendMessage(folderPath, message);
                                                     }
                                                     // The count goes up even when the size check skipped
                                                     // the upload.
@@ -3631,7 +3616,7 @@ namespace PSTConverterWizard
                                                             {
                                                                 if (!System.IO.Directory.Exists(strFailedFolder))
                                                                 {
-                                                                    System.IO.DirectoryInfo tempDirectoryInfo = System.IO.Directory.CreateDirectory(strFailedFolder);
+                                                                    System.IO.Directory.CreateDirectory(strFailedFolder);
                                                                 }
                                                             }
                                                             catch
@@ -3754,7 +3739,7 @@ namespace PSTConverterWizard
                                                                 {
                                                                     if (clientImapTargetMailBee.Login(strUserId_Target, strPassword_Target))
                                                                     {
-                                                                        bool blSelected = clientImapTargetMailBee.SelectFolder(folderPath);
+                                                                        clientImapTargetMailBee.SelectFolder(folderPath);
                                                                         try
                                                                         {
                                                                             if (blEnableLog == true)
@@ -3823,7 +3808,7 @@ namespace PSTConverterWizard
                                                 fileStreamTarget = new FileStream(strTargetMboxFilename, FileMode.Append);
                                                 // FileMode.Append already places the stream at the
                                                 // end. The Seek does not move it.
-                                                long lngPosition = fileStreamTarget.Seek(0, SeekOrigin.End);
+                                                fileStreamTarget.Seek(0, SeekOrigin.End);
                                                 streamWriterTarget = new StreamWriter(fileStreamTarget);
                                             }
 

@@ -27,7 +27,7 @@ namespace PSTConverterWizard
                     if (oDisplayFolders.IsAlive) oDisplayFolders.Suspend();
                 string strMessage = A.GetTranslation("Alert02");
                 var strbutton = MessageBoxButtons.OK;
-                DialogResult result = MessageBox.Show(strMessage, strmsgTitle, strbutton, MessageBoxIcon.Warning);
+                MessageBox.Show(strMessage, strmsgTitle, strbutton, MessageBoxIcon.Warning);
                 if (oDisplayFolders != null)
                     if (oDisplayFolders.IsAlive) oDisplayFolders.Resume();
             }
@@ -70,11 +70,10 @@ namespace PSTConverterWizard
             TreeNode tn = FolderNode;
 
             tn.Text = (txtDestinationAccount.Text);
-            TreeNode adMnDummy = tn.Nodes.Add("Dummy");
+            tn.Nodes.Add("Dummy");
 
-            int index = GoogleNode.Nodes.Add(tn);
-            object o;
-            o = this.Invoke(new MethodInvoker(DisplayGoogleFolderTree));
+            GoogleNode.Nodes.Add(tn);
+            this.Invoke(new MethodInvoker(DisplayGoogleFolderTree));
 
         }
 
@@ -248,7 +247,7 @@ namespace PSTConverterWizard
             catch
             {
             }
-            bool blnInitialized = InitializeSettings();
+            InitializeSettings();
             InitializeControls();
             BypassCertificateError();
         }
