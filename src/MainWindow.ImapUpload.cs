@@ -25,7 +25,7 @@ namespace PSTConverterWizard
             {
                 // Length of the source root. It is used below to strip the root from each file
                 // path, so strSourceDirectory must not change during the loop.
-                int strTempLen = strSourceDirectory.Length;
+                int intSourceLength = strSourceDirectory.Length;
 
                 Chilkat.Imap chilkatImap = null;
                 Aspose.Email.Clients.Imap.ImapClient asposeImapClient = null;
@@ -165,7 +165,7 @@ namespace PSTConverterWizard
                         // path relative to strSourceDirectory. Every file in srcMboxFiles must
                         // start with that directory plus one character. A shorter path throws, and
                         // the catch below then closes the whole application, not just this file.
-                        string strTemp = srcMboxFiles[counter].Substring(strTempLen + 1);
+                        string strTemp = srcMboxFiles[counter].Substring(intSourceLength + 1);
 
                         // Only paths longer than 4 characters are tested, so Substring never gets
                         // a negative start. Only the final four characters are removed.

@@ -339,10 +339,7 @@ namespace PSTConverterWizard
                                     // end of file.
                                     if ((strMessageFullContent.Length > 0) && (blMessageRead == false))
                                     {
-                                        tempMessageFilename = tempFilename;
-                                        string tempMessageFilename_Reverse = tempMessageFilename;
-
-                                        tempMessageFilename = tempMessageFilename_Reverse + "\\" + intFolderMonitor.ToString();
+                                        tempMessageFilename = tempFilename + "\\" + intFolderMonitor.ToString();
                                         System.IO.File.WriteAllBytes(tempMessageFilename, System.Text.Encoding.GetEncoding(28591).GetBytes(strMessageFullContent));
 
                                         tempMboxFileStream = new FileStream(tempMessageFilename, FileMode.Open, FileAccess.Read);
@@ -2779,10 +2776,9 @@ namespace PSTConverterWizard
                                         }
 
                                         message.Save(strEmlFilename, Aspose.Email.SaveOptions.DefaultEml);
-                                        DateTime tempDateTime = message.Date;
                                         // The file's modified time is set to the message date, so
                                         // sorting the files by time follows the mail dates.
-                                        System.IO.File.SetLastWriteTime(strEmlFilename, tempDateTime);
+                                        System.IO.File.SetLastWriteTime(strEmlFilename, message.Date);
                                         intMessageMigratedCounter++;
                                     }
                                     else if (iSavingType == 10)    // Sending Data to Lotus Notes...
@@ -3197,8 +3193,7 @@ namespace PSTConverterWizard
                                             // a new line.
                                             if (System.IO.File.Exists(strInfoFilename) == false)
                                             {
-                                                string tempContent = cls_Variables.strFileMessagesInfo_Header;
-                                                System.IO.File.WriteAllText(strInfoFilename, tempContent, System.Text.Encoding.UTF8);
+                                                System.IO.File.WriteAllText(strInfoFilename, cls_Variables.strFileMessagesInfo_Header, System.Text.Encoding.UTF8);
                                             }
 
                                             string tempMessageRecord = string.Empty;
@@ -3430,11 +3425,9 @@ namespace PSTConverterWizard
 
                                                 if (blUploaded == false)
                                                 {
-                                                    string strMessage_RetryAbort = cls_Connection.strMessage_RetryAbort;
-
                                                     MessageBoxButtons buttons = MessageBoxButtons.AbortRetryIgnore;
                                                     DialogResult result;
-                                                    result = TopMostMessageBox.Show(strMessage_RetryAbort, strSoftwareTitle, buttons);
+                                                    result = TopMostMessageBox.Show(cls_Connection.strMessage_RetryAbort, strSoftwareTitle, buttons);
                                                     // Abort sets the stop flag, and the rest of the walk
                                                     // ends. Retry reconnects and tries again. Ignore
                                                     // deletes the temporary file and moves on.
@@ -3512,11 +3505,9 @@ namespace PSTConverterWizard
                                                 }
                                                 catch
                                                 {
-                                                    string strMessage_RetryAbort = cls_Connection.strMessage_RetryAbort;
-
                                                     MessageBoxButtons buttons = MessageBoxButtons.AbortRetryIgnore;
                                                     DialogResult result;
-                                                    result = TopMostMessageBox.Show(strMessage_RetryAbort, strSoftwareTitle, buttons);
+                                                    result = TopMostMessageBox.Show(cls_Connection.strMessage_RetryAbort, strSoftwareTitle, buttons);
                                                     if (result == System.Windows.Forms.DialogResult.Abort)
                                                     {
                                                         blSoftwareRegistered = true;
@@ -3678,11 +3669,9 @@ namespace PSTConverterWizard
 
                                                 if (blUploaded == false)
                                                 {
-                                                    string strMessage_RetryAbort = cls_Connection.strMessage_RetryAbort;
-
                                                     MessageBoxButtons buttons = MessageBoxButtons.AbortRetryIgnore;
                                                     DialogResult result;
-                                                    result = TopMostMessageBox.Show(strMessage_RetryAbort, strSoftwareTitle, buttons);
+                                                    result = TopMostMessageBox.Show(cls_Connection.strMessage_RetryAbort, strSoftwareTitle, buttons);
                                                     if (result == System.Windows.Forms.DialogResult.Abort)
                                                     {
                                                         blSoftwareRegistered = true;
