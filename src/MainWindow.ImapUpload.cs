@@ -236,7 +236,7 @@ namespace PSTConverterWizard
                         string strExportingFolderName = string.Empty;
                         // Type 29 leaves strExportingFolderName empty, so the folders go in under
                         // the root with no prefix.
-                        if ((uploadProtocol != 29))
+                        if (uploadProtocol != 29)
                         {
                             // The flag picks which separator joins the prefix and the parent
                             // folder path.

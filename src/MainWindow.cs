@@ -67,12 +67,9 @@ namespace PSTConverterWizard
             FolderNode = new TreeNode(txtDestinationAccount.Text, 2, 2);
             FolderNode.Tag = txtDestinationAccount.Text;
 
-            TreeNode tn = FolderNode;
+            FolderNode.Nodes.Add("Dummy");
 
-            tn.Text = (txtDestinationAccount.Text);
-            tn.Nodes.Add("Dummy");
-
-            GoogleNode.Nodes.Add(tn);
+            GoogleNode.Nodes.Add(FolderNode);
             this.Invoke(new MethodInvoker(DisplayGoogleFolderTree));
 
         }
@@ -119,7 +116,7 @@ namespace PSTConverterWizard
                                     string strAppend = strSourceFolder + A.GetTranslation("L22");
                                     if (System.IO.Directory.Exists(strAppend)) strSourceFolder = strSourceFolder + A.GetTranslation("L22");
                                 }
-                                if ((i != 0)) strSourceFolder = strSourceFolder + A.GetTranslation("L11");
+                                if (i != 0) strSourceFolder = strSourceFolder + A.GetTranslation("L11");
                             }
 
                             if (System.IO.Directory.Exists(strSourceFolder))
