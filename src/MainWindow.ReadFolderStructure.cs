@@ -1609,7 +1609,6 @@ namespace PSTConverterWizard
                                         // cannot be created, the bare counter is the name.
                                         if (System.IO.File.Exists(tempFilename_Value) == true)
                                         {
-                                            tempFilename_Value = string.Empty;
                                             tempFilename_Value = folderPath + "\\" + strFileName + "_" + intFolderMonitor.ToString() + ".msg";
                                         }
 
@@ -1654,7 +1653,6 @@ namespace PSTConverterWizard
 
                                             if (System.IO.File.Exists(tempFilename_Value) == true)
                                             {
-                                                tempFilename_Value = string.Empty;
                                                 tempFilename_Value = folderPath + "\\" + strFileName + "_" + intFolderMonitor.ToString() + ".mhtml";
                                             }
 
@@ -1704,7 +1702,6 @@ namespace PSTConverterWizard
 
                                                 if (System.IO.File.Exists(tempFilename_Value) == true)
                                                 {
-                                                    tempFilename_Value = string.Empty;
                                                     tempFilename_Value = folderPath + "\\" + strFileName + "_" + intFolderMonitor.ToString() + ".html";
                                                 }
 
@@ -1874,7 +1871,6 @@ namespace PSTConverterWizard
 
                                         if ((System.IO.File.Exists(tempFilename_Value) == true) || (System.IO.File.Exists(tempFilename_Value + cls_Variables.strExtention_SIEVE) == true))
                                         {
-                                            tempFilename_Value = string.Empty;
                                             tempFilename_Value = folderPath + "\\" + strFileName + "_" + intFolderMonitor.ToString() + ".eml";
                                         }
 
@@ -2034,7 +2030,6 @@ namespace PSTConverterWizard
 
                                             if (System.IO.File.Exists(tempFilename_Value_PDF) == true)
                                             {
-                                                tempFilename_Value_PDF = string.Empty;
                                                 tempFilename_Value_PDF = folderPath + "\\" + strFileName + "_" + intFolderMonitor.ToString() + ".pdf";
                                             }
 
@@ -2363,7 +2358,6 @@ namespace PSTConverterWizard
 
                                             if (System.IO.File.Exists(tempFilename_Value_TXT) == true)
                                             {
-                                                tempFilename_Value_TXT = string.Empty;
                                                 tempFilename_Value_TXT = folderPath + "\\" + strFileName + "_" + intFolderMonitor.ToString() + ".txt";
                                             }
 
@@ -2535,7 +2529,6 @@ namespace PSTConverterWizard
 
                                             if (System.IO.File.Exists(tempFilename_Value_RTF) == true)
                                             {
-                                                tempFilename_Value_RTF = string.Empty;
                                                 tempFilename_Value_RTF = folderPath + "\\" + strFileName + "_" + intFolderMonitor.ToString() + ".rtf";
                                             }
 
@@ -2713,7 +2706,6 @@ namespace PSTConverterWizard
                                             tempFilename_Value_DOC = folderPath + "\\" + strFileName + ".doc";
                                             if (System.IO.File.Exists(tempFilename_Value_DOC) == true)
                                             {
-                                                tempFilename_Value_DOC = string.Empty;
                                                 tempFilename_Value_DOC = folderPath + "\\" + strFileName + "_" + intFolderMonitor.ToString() + ".doc";
                                             }
 
@@ -2755,7 +2747,6 @@ namespace PSTConverterWizard
                                         strEmlFilename = folderPath + "\\" + tempFilename_Value + ".eml";
                                         if (System.IO.File.Exists(strEmlFilename) == true)
                                         {
-                                            strEmlFilename = string.Empty;
                                             strEmlFilename = folderPath + "\\" + tempFilename_Value + "_" + intFolderMonitor.ToString() + ".eml";
                                         }
                                         try
@@ -3064,7 +3055,6 @@ namespace PSTConverterWizard
 
                                             if (System.IO.File.Exists(tempFilename_Value) == true)
                                             {
-                                                tempFilename_Value = string.Empty;
                                                 // This fallback rebuilds the same name as before, so
                                                 // a collision is not resolved here. Copy with
                                                 // overwrite then replaces the existing file.
@@ -3335,7 +3325,6 @@ namespace PSTConverterWizard
 
                                             if (System.IO.File.Exists(tempFilename_Value_TXT) == true)
                                             {
-                                                tempFilename_Value_TXT = string.Empty;
                                                 tempFilename_Value_TXT = folderPath + "\\" + strFileName + "_" + intFolderMonitor.ToString() + ".txt";
                                             }
 
