@@ -1903,7 +1903,7 @@ namespace PSTConverterWizard
                                     }
                                     else if (iSavingType == 4)    // Sending Data to MBOX Format...
                                     {
-                                        mbowWriter.WriteMessage(message);
+                                        mboxWriter.WriteMessage(message);
                                         intMessageMigratedCounter++;
                                     }
                                     else if (iSavingType == 5)    // Sending Data to PDF...
@@ -3015,9 +3015,9 @@ namespace PSTConverterWizard
                                     {
                                         // A checked folder's later mailbox files each get their
                                         // own MBOX file inside the folder's output folder.
-                                        if (mbowWriter == null)
-                                            mbowWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(folderPath + "\\" + Path.GetFileName(strTreePath) + ".mbox", false);
-                                        mbowWriter.WriteMessage(message);
+                                        if (mboxWriter == null)
+                                            mboxWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(folderPath + "\\" + Path.GetFileName(strTreePath) + ".mbox", false);
+                                        mboxWriter.WriteMessage(message);
                                         intMessageMigratedCounter++;
                                     }
                                     else if (iSavingType == 16)    // Sending Data to Offline SIEVE...
@@ -3768,10 +3768,10 @@ namespace PSTConverterWizard
                                             // lines are appended to "<folder>\\<folder>.mbox" with
                                             // "\n" endings whatever the line breaks were in the
                                             // temporary file.
-                                            mbowWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(strTempMboxFilename, false);
-                                            mbowWriter.WriteMessage(message);
-                                            mbowWriter.Dispose();
-                                            mbowWriter = null;
+                                            mboxWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(strTempMboxFilename, false);
+                                            mboxWriter.WriteMessage(message);
+                                            mboxWriter.Dispose();
+                                            mboxWriter = null;
 
                                             string strTargetMboxFilename = folderPath + "\\" + tempFolderName + ".mbox";
                                             FileStream fileStreamTarget = null;
@@ -4142,12 +4142,12 @@ namespace PSTConverterWizard
                         {
                             // For format 12 the MBOX writer is closed after each mailbox file, so
                             // each mbox source gets its own output file.
-                            if ((iSavingType == 12) && (mbowWriter != null))
+                            if ((iSavingType == 12) && (mboxWriter != null))
                             {
-                                if (mbowWriter != null)
+                                if (mboxWriter != null)
                                 {
-                                    mbowWriter.Dispose();
-                                    mbowWriter = null;
+                                    mboxWriter.Dispose();
+                                    mboxWriter = null;
                                 }
                             }
                         }
@@ -4180,12 +4180,12 @@ namespace PSTConverterWizard
                     // for its parent folder.
                     if (blFolderExact == false)
                     {
-                        if ((iSavingType == 12) && (mbowWriter != null))
+                        if ((iSavingType == 12) && (mboxWriter != null))
                         {
-                            if (mbowWriter != null)
+                            if (mboxWriter != null)
                             {
-                                mbowWriter.Dispose();
-                                mbowWriter = null;
+                                mboxWriter.Dispose();
+                                mboxWriter = null;
                             }
                         }
                     }

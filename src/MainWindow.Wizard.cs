@@ -63,7 +63,7 @@ namespace PSTConverterWizard
         private string strPstBaseFilename;
         private string strPstFilename;
         private int intPstFileNumber;
-        private Aspose.Email.Storage.Mbox.MboxrdStorageWriter mbowWriter;
+        private Aspose.Email.Storage.Mbox.MboxrdStorageWriter mboxWriter;
         private Domino.NotesSession notesSession;
         private Domino.NotesDatabase notesDatabase;
         private readonly HashSet<string> lstMessagesSeen = new HashSet<string>();
@@ -306,7 +306,7 @@ namespace PSTConverterWizard
                 }
                 else if (iSavingType == 4)
                 {
-                    mbowWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(strDestinationPath + strSeparator + strSourceName + ".mbox", false);
+                    mboxWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(strDestinationPath + strSeparator + strSourceName + ".mbox", false);
                 }
                 else if (iSavingType == 10)
                 {
@@ -343,7 +343,7 @@ namespace PSTConverterWizard
                     {
                         Directory.CreateDirectory(folderPath);
                         if (iSavingType == 12)
-                            mbowWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(folderPath + ".mbox", false);
+                            mboxWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(folderPath + ".mbox", false);
                     }
 
                     ReadFolderStructure(iSavingType, folderInfo, folderPath, strItem, strItemName, office365Folder, null, null, null);
@@ -357,10 +357,10 @@ namespace PSTConverterWizard
             }
             finally
             {
-                if (mbowWriter != null)
+                if (mboxWriter != null)
                 {
-                    mbowWriter.Dispose();
-                    mbowWriter = null;
+                    mboxWriter.Dispose();
+                    mboxWriter = null;
                 }
                 if (pstStorage != null)
                 {
