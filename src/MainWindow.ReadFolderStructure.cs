@@ -264,7 +264,7 @@ namespace PSTConverterWizard
                                 // a numbered temporary file and parsed as a single message.
                                 // Latin-1 reads and writes every byte unchanged, whatever the
                                 // message's charset.
-                                streamReader = new StreamReader(strTreePath, System.Text.Encoding.GetEncoding(28591));
+                                streamReader = new StreamReader(strTreePath, encodingLatin1);
                                 if (streamReader != null)
                                 {
                                     tempLineReadData = string.Empty;
@@ -288,7 +288,7 @@ namespace PSTConverterWizard
                                             {
                                                 try
                                                 {
-                                                    System.IO.File.WriteAllBytes(tempMessageFilename, System.Text.Encoding.GetEncoding(28591).GetBytes(strMessageFullContent));
+                                                    System.IO.File.WriteAllBytes(tempMessageFilename, encodingLatin1.GetBytes(strMessageFullContent));
                                                     // The separator that ended the previous message
                                                     // starts the buffer for the next one, so each
                                                     // message keeps its own "From " line.
@@ -340,7 +340,7 @@ namespace PSTConverterWizard
                                     if ((strMessageFullContent.Length > 0) && (blMessageRead == false))
                                     {
                                         tempMessageFilename = tempFilename + "\\" + intFolderMonitor.ToString();
-                                        System.IO.File.WriteAllBytes(tempMessageFilename, System.Text.Encoding.GetEncoding(28591).GetBytes(strMessageFullContent));
+                                        System.IO.File.WriteAllBytes(tempMessageFilename, encodingLatin1.GetBytes(strMessageFullContent));
 
                                         tempMboxFileStream = new FileStream(tempMessageFilename, FileMode.Open, FileAccess.Read);
                                         mboxrReader = new Aspose.Email.Storage.Mbox.MboxrdStorageReader(tempMboxFileStream, false);
@@ -4007,7 +4007,7 @@ namespace PSTConverterWizard
                                         {
                                             try
                                             {
-                                                using (StreamWriter streamWriter = new StreamWriter(tempMessageFilename, true, System.Text.Encoding.GetEncoding(28591)))
+                                                using (StreamWriter streamWriter = new StreamWriter(tempMessageFilename, true, encodingLatin1))
                                                 {
                                                     // The buffer at this point holds only the separator
                                                     // text kept from the last pass, and it is written
@@ -4049,7 +4049,7 @@ namespace PSTConverterWizard
                                     // and the buffer is cleared. Memory use does not grow with
                                     // message size.
                                     strMessageFullContent += tempLineReadData;
-                                    using (StreamWriter streamWriter = new StreamWriter(tempMessageFilename, true, System.Text.Encoding.GetEncoding(28591)))
+                                    using (StreamWriter streamWriter = new StreamWriter(tempMessageFilename, true, encodingLatin1))
                                     {
                                         streamWriter.WriteLine(strMessageFullContent);
                                     }

@@ -68,6 +68,8 @@ namespace PSTConverterWizard
         private Domino.NotesDatabase notesDatabase;
         private readonly HashSet<string> lstMessagesSeen = new HashSet<string>();
         private readonly object objFileLock = new object();
+        // Latin-1 (code page 28591), the encoding of the manual mbox splitter.
+        private static readonly System.Text.Encoding encodingLatin1 = System.Text.Encoding.GetEncoding(28591);
 
         // Fields of the IMAP upload (MainWindow.ImapUpload.cs).
         private bool blAlternativeSeparator;
