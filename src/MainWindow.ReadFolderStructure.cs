@@ -677,18 +677,9 @@ namespace PSTConverterWizard
                                             strFolderName = strFolderName.Remove(intPosTemp, strFolderName.Length - intPosTemp);
                                         }
 
-                                        try
-                                        {
-                                            // A number after the last space is removed. For
-                                            // example, "Sent Items 12" becomes "Sent Items". A
-                                            // segment with no space makes Substring(0, -1) throw,
-                                            // and the catch leaves the name unchanged.
-                                            if (int.TryParse(strFolderName.Substring(strFolderName.LastIndexOf(" ") + 1), out _))
-                                                strFolderName = strFolderName.Substring(0, strFolderName.LastIndexOf(" "));
-                                        }
-                                        catch
-                                        {
-                                        }
+                                        // A number after the last space is removed. For
+                                        // example, "Sent Items 12" becomes "Sent Items".
+                                        strFolderName = funRemoveTrailingNumber(strFolderName);
                                         strFolderName = strFolderName.Trim();
 
                                         string strFolderSuffix = string.Empty;
@@ -879,14 +870,7 @@ namespace PSTConverterWizard
                                         }
 
                                         strFolderName = tempFolderPath_TEMP;
-                                        try
-                                        {
-                                            if (int.TryParse(strFolderName.Substring(strFolderName.LastIndexOf(" ") + 1), out _))
-                                                strFolderName = strFolderName.Substring(0, strFolderName.LastIndexOf(" "));
-                                        }
-                                        catch
-                                        {
-                                        }
+                                        strFolderName = funRemoveTrailingNumber(strFolderName);
                                         strFolderName = strFolderName.Trim();
 
                                         string strFolderSuffix = string.Empty;
@@ -1124,14 +1108,7 @@ namespace PSTConverterWizard
                                             strFolderName = strFolderName.Remove(intPosTemp, strFolderName.Length - intPosTemp);
                                         }
 
-                                        try
-                                        {
-                                            if (int.TryParse(strFolderName.Substring(strFolderName.LastIndexOf(" ") + 1), out _))
-                                                strFolderName = strFolderName.Substring(0, strFolderName.LastIndexOf(" "));
-                                        }
-                                        catch
-                                        {
-                                        }
+                                        strFolderName = funRemoveTrailingNumber(strFolderName);
                                         strFolderName = strFolderName.Trim();
 
                                         string strFolderSuffix = string.Empty;
@@ -1263,14 +1240,7 @@ namespace PSTConverterWizard
                                         }
 
                                         strFolderName = tempFolderPath_TEMP;
-                                        try
-                                        {
-                                            if (int.TryParse(strFolderName.Substring(strFolderName.LastIndexOf(" ") + 1), out _))
-                                                strFolderName = strFolderName.Substring(0, strFolderName.LastIndexOf(" "));
-                                        }
-                                        catch
-                                        {
-                                        }
+                                        strFolderName = funRemoveTrailingNumber(strFolderName);
                                         strFolderName = strFolderName.Trim();
 
                                         string strFolderSuffix = string.Empty;

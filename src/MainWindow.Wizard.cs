@@ -483,6 +483,18 @@ namespace PSTConverterWizard
         }
 
         /// <summary>
+        /// An IMAP folder name without the number after its last space ("Sent Items 12" becomes
+        /// "Sent Items"); a name with no such number comes back unchanged.
+        /// </summary>
+        private static string funRemoveTrailingNumber(string strFolderName)
+        {
+            int intLastSpace = strFolderName.LastIndexOf(" ");
+            if ((intLastSpace != -1) && int.TryParse(strFolderName.Substring(intLastSpace + 1), out _))
+                return strFolderName.Substring(0, intLastSpace);
+            return strFolderName;
+        }
+
+        /// <summary>
         /// Removes the characters a file name can't hold from an attachment name, in place.
         /// </summary>
         private string funModifyAttachmentName(ref string strAttachmentName)
